@@ -1,0 +1,2 @@
+// EasyDSPBufferStream: native side of 001_BASSNFX (to be written).
+#include "bass.h"

@@ -1,0 +1,2 @@
+// EasyRecording: native side of 001_BASSNFX (to be written).
+#include "bass.h"

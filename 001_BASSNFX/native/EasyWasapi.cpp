@@ -1,0 +1,2 @@
+// EasyWasapi: native side of 001_BASSNFX (to be written).
+#include "bass.h"

@@ -1,0 +1,2 @@
+// Stand-in of the BASS native library (to be written).
+#include "bass.h"
