@@ -91,9 +91,7 @@ namespace RalleRix
 				return;
 			if (Utils.HighWord(BassAsio.BASS_ASIO_GetVersion()) != 258) // Wrong Version
 				return;
-			// Expects a high word of 0 from the WASAPI library, where the other add-ons are
-			// checked against BASSVERSION.
-			if (Utils.HighWord(BassWasapi.BASS_WASAPI_GetVersion()) != 0) // Wrong Version
+			if (Utils.HighWord(BassWasapi.BASS_WASAPI_GetVersion()) != Bass.BASSVERSION) // Wrong Version
 				return;
 			if (Utils.HighWord(BassFx.BASS_FX_GetVersion()) != Bass.BASSVERSION) // Wrong Version
 				return;

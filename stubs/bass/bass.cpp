@@ -1,2 +1,1014 @@
-// Stand-in of the BASS native library (to be written).
+// Stand-in of the BASS native library and its add-ons (libbass.so), written from this project's
+// callers. One process-wide state under one lock: devices, current device, handles, channels.
+// The devices are plain stand-ins: output device 0 "No sound" and device 1, the default, which
+// plays in real time and, when BASS_STUB_OUTPUT_DIR names a folder, writes what it plays to
+// device1.wav there (32-bit float, one WAV channel per speaker).
 #include "bass.h"
+#include <dlfcn.h>
+#include <atomic>
+#include <chrono>
+#include <cmath>
+#include <cstdio>
+#include <cstdlib>
+#include <cstring>
+#include <deque>
+#include <map>
+#include <memory>
+#include <mutex>
+#include <string>
+#include <thread>
+#include <vector>
+
+namespace {
+
+std::recursive_mutex lockAll;
+typedef std::lock_guard<std::recursive_mutex> Guard;
+thread_local int lastError = BASS_OK;
+DWORD nextHandle = 1;
+std::map<DWORD, DWORD> config = { { BASS_CONFIG_BUFFER, 500 }, { BASS_CONFIG_UPDATEPERIOD, 10 } };
+
+template <typename T> T fail(int code, T value)
+{
+	lastError = code;
+	return value;
+}
+
+template <typename T> T ok(T value)
+{
+	lastError = BASS_OK;
+	return value;
+}
+
+enum Kind { FILESTREAM, PUSH, USER, MIXER, SPLIT, RECORD };
+
+struct Dsp { HDSP handle; DSPPROC *proc; void *user; int priority; };
+
+struct Channel;
+
+// A mixer's source: its frames at the source's rate, already in the mixer's channel count.
+struct MixSource { DWORD handle; double pos = 0; std::vector<float> pending; bool ended = false; };
+
+struct Channel
+{
+	DWORD handle = 0;
+	Kind kind = FILESTREAM;
+	DWORD freq = 44100, chans = 2, flags = 0, ctype = BASS_CTYPE_STREAM, device = 0;
+	std::string filename;
+	std::vector<float> samples;
+	size_t position = 0;
+	std::deque<uint8_t> queue;
+	bool ended = false, playing = false;
+	STREAMPROC *proc = nullptr;
+	void *user = nullptr;
+	std::vector<MixSource> sources;
+	DWORD mixer = 0, source = 0;
+	std::vector<Dsp> dsps;
+	std::vector<HFX> fx;
+
+	bool isFloat() const { return (flags & BASS_SAMPLE_FLOAT) != 0; }
+	DWORD frameBytes() const { return chans * (isFloat() ? 4 : 2); }
+};
+
+std::map<DWORD, std::unique_ptr<Channel>> channels;
+
+Channel *find(DWORD handle)
+{
+	auto it = channels.find(handle);
+	return it == channels.end() ? nullptr : it->second.get();
+}
+
+void toFloat(const uint8_t *src, bool isFloat, size_t count, float *dst)
+{
+	if (isFloat)
+		memcpy(dst, src, count * 4);
+	else
+		for (size_t i = 0; i < count; i++)
+			dst[i] = ((const int16_t *)src)[i] / 32768.0f;
+}
+
+void fromFloat(const float *src, size_t count, bool isFloat, uint8_t *dst)
+{
+	if (isFloat)
+		memcpy(dst, src, count * 4);
+	else
+		for (size_t i = 0; i < count; i++)
+		{
+			float v = src[i] * 32768.0f;
+			((int16_t *)dst)[i] = (int16_t)(v > 32767 ? 32767 : v < -32768 ? -32768 : v);
+		}
+}
+
+// Maps frames of inChans channels onto outChans: fewer inputs repeat, more inputs are averaged.
+void mapChannels(const float *in, DWORD inChans, size_t frames, DWORD outChans, float *out)
+{
+	for (size_t f = 0; f < frames; f++)
+		for (DWORD c = 0; c < outChans; c++)
+		{
+			if (inChans <= outChans)
+			{
+				out[f * outChans + c] = in[f * inChans + c % inChans];
+				continue;
+			}
+			float sum = 0;
+			int n = 0;
+			for (DWORD j = c; j < inChans; j += outChans, n++)
+				sum += in[f * inChans + j];
+			out[f * outChans + c] = sum / n;
+		}
+}
+
+DWORD channelRead(Channel *c, void *buffer, DWORD bytes);
+
+// Fills out (frames at the mixer's rate and channel count) with the sum of the mixer's sources;
+// returns how many frames any source gave.
+size_t mixSources(Channel *m, float *out, size_t frames)
+{
+	size_t most = 0;
+	for (MixSource &s : m->sources)
+	{
+		Channel *src = find(s.handle);
+		if (!src)
+			continue;
+		double ratio = (double)src->freq / m->freq;
+		size_t need = (size_t)std::floor(s.pos + frames * ratio) + 2;
+		while (!s.ended && s.pending.size() / m->chans < need)
+		{
+			size_t want = need - s.pending.size() / m->chans;
+			std::vector<uint8_t> raw(want * src->frameBytes());
+			DWORD got = channelRead(src, raw.data(), (DWORD)raw.size());
+			if (got == (DWORD)-1 || got == 0)
+			{
+				s.ended = got == (DWORD)-1 || src->kind == FILESTREAM;
+				break;
+			}
+			size_t gotFrames = got / src->frameBytes();
+			std::vector<float> f(gotFrames * src->chans), mapped(gotFrames * m->chans);
+			toFloat(raw.data(), src->isFloat(), f.size(), f.data());
+			mapChannels(f.data(), src->chans, gotFrames, m->chans, mapped.data());
+			s.pending.insert(s.pending.end(), mapped.begin(), mapped.end());
+		}
+		size_t have = s.pending.size() / m->chans, made = 0;
+		for (; made < frames; made++)
+		{
+			double p = s.pos + made * ratio;
+			size_t i0 = (size_t)p;
+			double frac = p - i0;
+			if (i0 >= have || (frac > 0 && i0 + 1 >= have))
+				break;
+			for (DWORD c = 0; c < m->chans; c++)
+			{
+				float v = s.pending[i0 * m->chans + c];
+				if (frac > 0)
+					v += (float)(frac * (s.pending[(i0 + 1) * m->chans + c] - v));
+				out[made * m->chans + c] += v;
+			}
+		}
+		s.pos += made * ratio;
+		size_t drop = std::min((size_t)s.pos, have);
+		s.pending.erase(s.pending.begin(), s.pending.begin() + drop * m->chans);
+		s.pos -= drop;
+		most = std::max(most, made);
+	}
+	return most;
+}
+
+// What the channel itself produces, in its own format; -1 once a decoding channel has ended.
+DWORD rawRead(Channel *c, uint8_t *buffer, DWORD bytes)
+{
+	DWORD fb = c->frameBytes();
+	size_t frames = bytes / fb;
+	switch (c->kind)
+	{
+	case FILESTREAM:
+	{
+		size_t left = c->samples.size() / c->chans - c->position;
+		if (left == 0)
+			return (DWORD)-1;
+		frames = std::min(frames, left);
+		fromFloat(&c->samples[c->position * c->chans], frames * c->chans, c->isFloat(), buffer);
+		c->position += frames;
+		return (DWORD)(frames * fb);
+	}
+	case PUSH:
+	{
+		if (c->queue.empty() && c->ended)
+			return (DWORD)-1;
+		size_t n = std::min((size_t)frames * fb, c->queue.size());
+		std::copy(c->queue.begin(), c->queue.begin() + n, buffer);
+		c->queue.erase(c->queue.begin(), c->queue.begin() + n);
+		return (DWORD)n;
+	}
+	case USER:
+	{
+		if (c->ended)
+			return (DWORD)-1;
+		DWORD r = c->proc(c->handle, buffer, (DWORD)(frames * fb), c->user);
+		if (r & BASS_STREAMPROC_END)
+			c->ended = true;
+		r &= ~BASS_STREAMPROC_END;
+		return r == 0 && c->ended ? (DWORD)-1 : r;
+	}
+	case MIXER:
+	{
+		std::vector<float> mix(frames * c->chans, 0.0f);
+		size_t made = mixSources(c, mix.data(), frames);
+		if (c->flags & BASS_MIXER_NONSTOP)
+			made = frames;
+		fromFloat(mix.data(), made * c->chans, c->isFloat(), buffer);
+		return (DWORD)(made * fb);
+	}
+	case SPLIT:
+	{
+		Channel *src = find(c->source);
+		if (!src)
+			return (DWORD)-1;
+		std::vector<uint8_t> raw(frames * src->frameBytes());
+		DWORD got = channelRead(src, raw.data(), (DWORD)raw.size());
+		if (got == (DWORD)-1)
+			return got;
+		size_t n = got / src->frameBytes() * src->chans;
+		std::vector<float> f(n);
+		toFloat(raw.data(), src->isFloat(), n, f.data());
+		fromFloat(f.data(), n, c->isFloat(), buffer);
+		return (DWORD)(n / c->chans * fb);
+	}
+	default:
+		return 0;
+	}
+}
+
+// A channel's data as it leaves the channel: produced, then run through its DSP chain.
+DWORD channelRead(Channel *c, void *buffer, DWORD bytes)
+{
+	DWORD handle = c->handle;
+	DWORD got = rawRead(c, (uint8_t *)buffer, bytes);
+	if (got == (DWORD)-1 || got == 0)
+		return got;
+	std::vector<Dsp> chain = c->dsps;
+	for (const Dsp &d : chain)
+	{
+		if (!find(handle))
+			break;
+		d.proc(d.handle, handle, buffer, got, d.user);
+	}
+	return got;
+}
+
+// ---- output devices -------------------------------------------------------------------------
+
+struct Device
+{
+	const char *name, *driver;
+	bool init = false;
+	DWORD freq = 44100, flags = 0;
+	std::thread thread;
+	std::atomic<bool> running { false };
+	FILE *wav = nullptr;
+	uint32_t wavBytes = 0;
+
+	DWORD speakers() const { return (flags & BASS_DEVICE_SPEAKERS) ? 8 : 2; }
+};
+
+Device outputs[2] = { { "No sound", "" }, { "Default", "stub" } };
+DWORD currentDevice = 0;
+
+void writeWavHeader(Device &d)
+{
+	uint32_t chans = d.speakers(), rate = d.freq, riff = 36 + d.wavBytes, byteRate = rate * chans * 4;
+	uint16_t format = 3, ch = (uint16_t)chans, align = (uint16_t)(chans * 4), bits = 32;
+	uint32_t fmtSize = 16;
+	fseek(d.wav, 0, SEEK_SET);
+	fwrite("RIFF", 1, 4, d.wav); fwrite(&riff, 4, 1, d.wav); fwrite("WAVEfmt ", 1, 8, d.wav);
+	fwrite(&fmtSize, 4, 1, d.wav); fwrite(&format, 2, 1, d.wav); fwrite(&ch, 2, 1, d.wav);
+	fwrite(&rate, 4, 1, d.wav); fwrite(&byteRate, 4, 1, d.wav); fwrite(&align, 2, 1, d.wav);
+	fwrite(&bits, 2, 1, d.wav); fwrite("data", 1, 4, d.wav); fwrite(&d.wavBytes, 4, 1, d.wav);
+	fseek(d.wav, 0, SEEK_END);
+}
+
+// Mixes every playing channel of the device into frames of its speakers; a stereo channel goes to
+// the speaker pair its flags name.
+void renderDevice(DWORD dev, float *out, size_t frames)
+{
+	Device &d = outputs[dev];
+	DWORD spk = d.speakers();
+	for (auto &entry : channels)
+	{
+		Channel *c = entry.second.get();
+		if (!c->playing || c->device != dev)
+			continue;
+		size_t srcFrames = (size_t)std::ceil(frames * (double)c->freq / d.freq);
+		std::vector<uint8_t> raw(srcFrames * c->frameBytes());
+		DWORD got = channelRead(c, raw.data(), (DWORD)raw.size());
+		if (got == (DWORD)-1)
+		{
+			c->playing = false;
+			continue;
+		}
+		size_t have = got / c->frameBytes();
+		std::vector<float> f(have * c->chans);
+		toFloat(raw.data(), c->isFloat(), f.size(), f.data());
+		// The WAV channel order: front, centre/LFE, rear, rear2.
+		static const DWORD pairOf[] = { 0, 0, 2, 1, 3 };
+		DWORD flag = (c->flags & BASS_SPEAKER_MASK) >> 24;
+		DWORD first = (flag >= 1 && flag <= 4 && pairOf[flag] < spk / 2 && c->chans <= 2) ? pairOf[flag] * 2 : 0;
+		for (size_t i = 0; i < frames; i++)
+		{
+			size_t s = (size_t)(i * (double)c->freq / d.freq);
+			if (s >= have)
+				break;
+			for (DWORD ch = 0; ch < std::max<DWORD>(c->chans, 2) && first + ch < spk; ch++)
+				out[i * spk + first + ch] += f[s * c->chans + ch % c->chans];
+		}
+	}
+}
+
+void deviceThread(DWORD dev)
+{
+	Device &d = outputs[dev];
+	auto start = std::chrono::steady_clock::now();
+	uint64_t done = 0;
+	while (d.running)
+	{
+		DWORD period;
+		{
+			Guard g(lockAll);
+			period = std::max<DWORD>(config[BASS_CONFIG_UPDATEPERIOD], 5);
+		}
+		std::this_thread::sleep_for(std::chrono::milliseconds(period));
+		Guard g(lockAll);
+		double elapsed = std::chrono::duration<double>(std::chrono::steady_clock::now() - start).count();
+		uint64_t due = (uint64_t)(elapsed * d.freq);
+		if (due <= done)
+			continue;
+		size_t frames = (size_t)(due - done);
+		std::vector<float> out(frames * d.speakers(), 0.0f);
+		renderDevice(dev, out.data(), frames);
+		done = due;
+		if (d.wav)
+		{
+			fwrite(out.data(), 4, out.size(), d.wav);
+			d.wavBytes += (uint32_t)(out.size() * 4);
+		}
+	}
+}
+
+HSTREAM newChannel(std::unique_ptr<Channel> c)
+{
+	c->handle = nextHandle++;
+	c->device = currentDevice;
+	HSTREAM h = c->handle;
+	channels[h] = std::move(c);
+	return ok(h);
+}
+
+void detachSource(Channel *c)
+{
+	Channel *m = find(c->mixer);
+	if (m)
+		for (size_t i = 0; i < m->sources.size(); i++)
+			if (m->sources[i].handle == c->handle)
+				m->sources.erase(m->sources.begin() + i--);
+	c->mixer = 0;
+}
+
+void freeChannel(DWORD handle)
+{
+	Channel *c = find(handle);
+	detachSource(c);
+	for (MixSource &s : c->sources)
+		if (Channel *src = find(s.handle))
+			src->mixer = 0;
+	channels.erase(handle);
+}
+
+bool readWav(const char *file, Channel &c)
+{
+	FILE *f = fopen(file, "rb");
+	if (!f)
+		return false;
+	std::vector<uint8_t> data;
+	uint8_t buf[65536];
+	size_t n;
+	while ((n = fread(buf, 1, sizeof buf, f)) > 0)
+		data.insert(data.end(), buf, buf + n);
+	fclose(f);
+	if (data.size() < 12 || memcmp(&data[0], "RIFF", 4) || memcmp(&data[8], "WAVE", 4))
+		return false;
+	uint16_t format = 0, bits = 0;
+	for (size_t p = 12; p + 8 <= data.size();)
+	{
+		uint32_t size;
+		memcpy(&size, &data[p + 4], 4);
+		size = (uint32_t)std::min<size_t>(size, data.size() - p - 8);
+		const uint8_t *body = &data[p + 8];
+		if (!memcmp(&data[p], "fmt ", 4) && size >= 16)
+		{
+			uint16_t ch;
+			memcpy(&format, body, 2); memcpy(&ch, body + 2, 2);
+			memcpy(&c.freq, body + 4, 4); memcpy(&bits, body + 14, 2);
+			c.chans = ch;
+		}
+		else if (!memcmp(&data[p], "data", 4))
+		{
+			bool isFloat = format == 3 && bits == 32;
+			if (!isFloat && !(format == 1 && bits == 16))
+				return false;
+			c.samples.resize(size / (bits / 8));
+			toFloat(body, isFloat, c.samples.size(), c.samples.data());
+			c.ctype = isFloat ? BASS_CTYPE_STREAM_WAV_FLOAT : BASS_CTYPE_STREAM_WAV_PCM;
+			return c.chans > 0;
+		}
+		p += 8 + size + (size & 1);
+	}
+	return false;
+}
+
+std::map<HPLUGIN, void *> plugins;
+
+} // namespace
+
+extern "C" {
+
+DWORD BASS_GetVersion(void) { return 0x02040000; }
+DWORD BASS_Mixer_GetVersion(void) { return 0x02040000; }
+DWORD BASS_FX_GetVersion(void) { return 0x02040000; }
+DWORD BASS_Encode_GetVersion(void) { return 0x02040000; }
+DWORD BASS_WADSP_GetVersion(void) { return 0x02040000; }
+DWORD BASS_WASAPI_GetVersion(void) { return 0x02040000; }
+DWORD BASS_ASIO_GetVersion(void) { return 0x01020000; }
+int BASS_ErrorGetCode(void) { return lastError; }
+
+BOOL BASS_SetConfig(DWORD option, DWORD value)
+{
+	Guard g(lockAll);
+	config[option] = value;
+	return ok(1);
+}
+
+DWORD BASS_GetConfig(DWORD option)
+{
+	Guard g(lockAll);
+	auto it = config.find(option);
+	return it == config.end() ? fail(BASS_ERROR_ILLPARAM, (DWORD)-1) : ok(it->second);
+}
+
+BOOL BASS_GetDeviceInfo(DWORD device, BASS_DEVICEINFO *info)
+{
+	Guard g(lockAll);
+	if (device >= 2)
+		return fail(BASS_ERROR_DEVICE, 0);
+	info->name = outputs[device].name;
+	info->driver = outputs[device].driver;
+	info->flags = BASS_DEVICE_ENABLED | (device == 1 ? BASS_DEVICE_DEFAULT : 0) | (outputs[device].init ? BASS_DEVICE_INIT : 0);
+	return ok(1);
+}
+
+BOOL BASS_Init(int device, DWORD freq, DWORD flags, void *win)
+{
+	Guard g(lockAll);
+	if (device == -1)
+		device = 1;
+	if (device < 0 || device >= 2)
+		return fail(BASS_ERROR_DEVICE, 0);
+	Device &d = outputs[device];
+	if (d.init)
+		return fail(BASS_ERROR_ALREADY, 0);
+	d.init = true;
+	d.freq = freq ? freq : 44100;
+	d.flags = flags;
+	currentDevice = device;
+	if (device == 1)
+	{
+		const char *dir = getenv("BASS_STUB_OUTPUT_DIR");
+		if (dir && *dir)
+		{
+			std::string path = std::string(dir) + "/device1.wav";
+			d.wavBytes = 0;
+			if ((d.wav = fopen(path.c_str(), "wb")))
+				writeWavHeader(d);
+		}
+		d.running = true;
+		d.thread = std::thread(deviceThread, (DWORD)device);
+	}
+	return ok(1);
+}
+
+BOOL BASS_Free(void)
+{
+	std::unique_lock<std::recursive_mutex> g(lockAll);
+	Device &d = outputs[currentDevice];
+	if (!d.init)
+		return fail(BASS_ERROR_INIT, 0);
+	d.running = false;
+	if (d.thread.joinable())
+	{
+		g.unlock();
+		d.thread.join();
+		g.lock();
+	}
+	std::vector<DWORD> owned;
+	for (auto &entry : channels)
+		if (entry.second->device == currentDevice)
+			owned.push_back(entry.first);
+	for (DWORD h : owned)
+		if (find(h))
+			freeChannel(h);
+	if (d.wav)
+	{
+		writeWavHeader(d);
+		fclose(d.wav);
+		d.wav = nullptr;
+	}
+	d.init = false;
+	return ok(1);
+}
+
+BOOL BASS_SetDevice(DWORD device)
+{
+	Guard g(lockAll);
+	if (device >= 2)
+		return fail(BASS_ERROR_DEVICE, 0);
+	currentDevice = device;
+	return outputs[device].init ? ok(1) : fail(BASS_ERROR_INIT, 0);
+}
+
+DWORD BASS_GetDevice(void)
+{
+	Guard g(lockAll);
+	return outputs[currentDevice].init ? ok(currentDevice) : fail(BASS_ERROR_INIT, (DWORD)-1);
+}
+
+BOOL BASS_GetInfo(BASS_INFO *info)
+{
+	Guard g(lockAll);
+	Device &d = outputs[currentDevice];
+	if (!d.init)
+		return fail(BASS_ERROR_INIT, 0);
+	*info = BASS_INFO { 0, 10, 9, currentDevice == 1 ? 20u : 0u, d.flags, d.speakers(), d.freq };
+	return ok(1);
+}
+
+HPLUGIN BASS_PluginLoad(const char *file, DWORD flags)
+{
+	Guard g(lockAll);
+	void *lib = dlopen(file, RTLD_NOW | RTLD_LOCAL);
+	if (!lib)
+		return fail(BASS_ERROR_FILEOPEN, 0);
+	if (!dlsym(lib, "BASSplugin_GetInfo"))
+	{
+		dlclose(lib);
+		return fail(BASS_ERROR_FILEFORM, 0);
+	}
+	plugins[nextHandle] = lib;
+	return ok(nextHandle++);
+}
+
+BOOL BASS_PluginFree(HPLUGIN handle)
+{
+	Guard g(lockAll);
+	auto it = plugins.find(handle);
+	if (it == plugins.end())
+		return fail(BASS_ERROR_HANDLE, 0);
+	dlclose(it->second);
+	plugins.erase(it);
+	return ok(1);
+}
+
+const BASS_PLUGININFO *BASS_PluginGetInfo(HPLUGIN handle)
+{
+	Guard g(lockAll);
+	auto it = plugins.find(handle);
+	if (it == plugins.end())
+		return fail(BASS_ERROR_HANDLE, (const BASS_PLUGININFO *)nullptr);
+	typedef const BASS_PLUGININFO *(GetInfo)(void);
+	return ok(((GetInfo *)dlsym(it->second, "BASSplugin_GetInfo"))());
+}
+
+HSTREAM BASS_StreamCreateFile(BOOL mem, const void *file, QWORD offset, QWORD length, DWORD flags)
+{
+	Guard g(lockAll);
+	if (!outputs[currentDevice].init)
+		return fail(BASS_ERROR_INIT, 0);
+	std::unique_ptr<Channel> c(new Channel());
+	if (mem)
+		return fail(BASS_ERROR_NOTAVAIL, 0);
+	FILE *probe = fopen((const char *)file, "rb");
+	if (!probe)
+		return fail(BASS_ERROR_FILEOPEN, 0);
+	fclose(probe);
+	if (!readWav((const char *)file, *c))
+		return fail(BASS_ERROR_FILEFORM, 0);
+	c->flags = flags;
+	c->filename = (const char *)file;
+	return newChannel(std::move(c));
+}
+
+HSTREAM BASS_StreamCreate(DWORD freq, DWORD chans, DWORD flags, STREAMPROC *proc, void *user)
+{
+	Guard g(lockAll);
+	if (!outputs[currentDevice].init)
+		return fail(BASS_ERROR_INIT, 0);
+	if (!freq || !chans || !proc)
+		return fail(BASS_ERROR_ILLPARAM, 0);
+	std::unique_ptr<Channel> c(new Channel());
+	c->kind = proc == STREAMPROC_PUSH ? PUSH : USER;
+	c->freq = freq;
+	c->chans = chans;
+	c->flags = flags;
+	c->proc = proc;
+	c->user = user;
+	return newChannel(std::move(c));
+}
+
+DWORD BASS_StreamPutData(HSTREAM handle, const void *buffer, DWORD length)
+{
+	Guard g(lockAll);
+	Channel *c = find(handle);
+	if (!c || c->kind != PUSH)
+		return fail(BASS_ERROR_HANDLE, (DWORD)-1);
+	if (c->ended)
+		return fail(BASS_ERROR_ENDED, (DWORD)-1);
+	DWORD bytes = length & ~BASS_STREAMPROC_END;
+	if (buffer && bytes)
+		c->queue.insert(c->queue.end(), (const uint8_t *)buffer, (const uint8_t *)buffer + bytes);
+	if (length & BASS_STREAMPROC_END)
+		c->ended = true;
+	return ok((DWORD)c->queue.size());
+}
+
+BOOL BASS_StreamFree(HSTREAM handle)
+{
+	Guard g(lockAll);
+	if (!find(handle))
+		return fail(BASS_ERROR_HANDLE, 0);
+	freeChannel(handle);
+	return ok(1);
+}
+
+DWORD BASS_ChannelGetData(DWORD handle, void *buffer, DWORD length)
+{
+	Guard g(lockAll);
+	Channel *c = find(handle);
+	if (!c)
+		return fail(BASS_ERROR_HANDLE, (DWORD)-1);
+	if (length == BASS_DATA_AVAILABLE)
+		return ok(c->kind == PUSH ? (DWORD)c->queue.size() : 0);
+	if (!(c->flags & BASS_STREAM_DECODE))
+		return fail(BASS_ERROR_NOTAVAIL, (DWORD)-1);
+	bool asFloat = (length & BASS_DATA_FLOAT) != 0;
+	length &= 0x0FFFFFFF;
+	if (asFloat && !c->isFloat())
+	{
+		std::vector<uint8_t> raw(length / 2);
+		DWORD got = channelRead(c, raw.data(), (DWORD)raw.size());
+		if (got == (DWORD)-1)
+			return fail(BASS_ERROR_ENDED, got);
+		toFloat(raw.data(), false, got / 2, (float *)buffer);
+		return ok(got * 2);
+	}
+	DWORD got = channelRead(c, buffer, length);
+	return got == (DWORD)-1 ? fail(BASS_ERROR_ENDED, got) : ok(got);
+}
+
+BOOL BASS_ChannelPlay(DWORD handle, BOOL restart)
+{
+	Guard g(lockAll);
+	Channel *c = find(handle);
+	if (!c)
+		return fail(BASS_ERROR_HANDLE, 0);
+	if (c->flags & BASS_STREAM_DECODE)
+		return fail(BASS_ERROR_DECODE, 0);
+	if (restart && c->kind == FILESTREAM)
+		c->position = 0;
+	c->playing = true;
+	return ok(1);
+}
+
+BOOL BASS_ChannelStop(DWORD handle)
+{
+	Guard g(lockAll);
+	Channel *c = find(handle);
+	if (!c)
+		return fail(BASS_ERROR_HANDLE, 0);
+	c->playing = false;
+	return ok(1);
+}
+
+DWORD BASS_ChannelIsActive(DWORD handle)
+{
+	Guard g(lockAll);
+	Channel *c = find(handle);
+	return ok(c && c->playing ? BASS_ACTIVE_PLAYING : BASS_ACTIVE_STOPPED);
+}
+
+BOOL BASS_ChannelGetInfo(DWORD handle, BASS_CHANNELINFO *info)
+{
+	Guard g(lockAll);
+	Channel *c = find(handle);
+	if (!c)
+		return fail(BASS_ERROR_HANDLE, 0);
+	*info = BASS_CHANNELINFO { c->freq, c->chans, c->flags, c->ctype, c->isFloat() ? 32u : 16u, 0, c->filename.empty() ? nullptr : c->filename.c_str() };
+	return ok(1);
+}
+
+QWORD BASS_ChannelSeconds2Bytes(DWORD handle, double pos)
+{
+	Guard g(lockAll);
+	Channel *c = find(handle);
+	if (!c)
+		return fail(BASS_ERROR_HANDLE, (QWORD)-1);
+	return ok((QWORD)(pos * c->freq) * c->frameBytes());
+}
+
+double BASS_ChannelBytes2Seconds(DWORD handle, QWORD pos)
+{
+	Guard g(lockAll);
+	Channel *c = find(handle);
+	if (!c)
+		return fail(BASS_ERROR_HANDLE, -1.0);
+	return ok((double)(pos / c->frameBytes()) / c->freq);
+}
+
+HDSP BASS_ChannelSetDSP(DWORD handle, DSPPROC *proc, void *user, int priority)
+{
+	Guard g(lockAll);
+	Channel *c = find(handle);
+	if (!c)
+		return fail(BASS_ERROR_HANDLE, 0);
+	size_t at = 0;
+	while (at < c->dsps.size() && c->dsps[at].priority >= priority)
+		at++;
+	c->dsps.insert(c->dsps.begin() + at, Dsp { nextHandle, proc, user, priority });
+	return ok(nextHandle++);
+}
+
+BOOL BASS_ChannelRemoveDSP(DWORD handle, HDSP dsp)
+{
+	Guard g(lockAll);
+	Channel *c = find(handle);
+	if (!c)
+		return fail(BASS_ERROR_HANDLE, 0);
+	for (size_t i = 0; i < c->dsps.size(); i++)
+		if (c->dsps[i].handle == dsp)
+		{
+			c->dsps.erase(c->dsps.begin() + i);
+			return ok(1);
+		}
+	return fail(BASS_ERROR_HANDLE, 0);
+}
+
+HFX BASS_ChannelSetFX(DWORD handle, DWORD type, int priority)
+{
+	Guard g(lockAll);
+	Channel *c = find(handle);
+	if (!c)
+		return fail(BASS_ERROR_HANDLE, 0);
+	c->fx.push_back(nextHandle);
+	return ok(nextHandle++);
+}
+
+BOOL BASS_ChannelRemoveFX(DWORD handle, HFX fx)
+{
+	Guard g(lockAll);
+	Channel *c = find(handle);
+	if (!c)
+		return fail(BASS_ERROR_HANDLE, 0);
+	for (size_t i = 0; i < c->fx.size(); i++)
+		if (c->fx[i] == fx)
+		{
+			c->fx.erase(c->fx.begin() + i);
+			return ok(1);
+		}
+	return fail(BASS_ERROR_HANDLE, 0);
+}
+
+HSTREAM BASS_Mixer_StreamCreate(DWORD freq, DWORD chans, DWORD flags)
+{
+	Guard g(lockAll);
+	if (!outputs[currentDevice].init)
+		return fail(BASS_ERROR_INIT, 0);
+	std::unique_ptr<Channel> c(new Channel());
+	c->kind = MIXER;
+	c->freq = freq;
+	c->chans = chans;
+	c->flags = flags;
+	c->ctype = BASS_CTYPE_STREAM_MIXER;
+	return newChannel(std::move(c));
+}
+
+BOOL BASS_Mixer_StreamAddChannel(HSTREAM handle, DWORD channel, DWORD flags)
+{
+	Guard g(lockAll);
+	Channel *m = find(handle), *c = find(channel);
+	if (!m || m->kind != MIXER || !c || c == m)
+		return fail(BASS_ERROR_HANDLE, 0);
+	if (!(c->flags & BASS_STREAM_DECODE))
+		return fail(BASS_ERROR_DECODE, 0);
+	if (c->mixer)
+		return fail(BASS_ERROR_ALREADY, 0);
+	c->mixer = handle;
+	MixSource s;
+	s.handle = channel;
+	m->sources.push_back(s);
+	return ok(1);
+}
+
+BOOL BASS_Mixer_ChannelRemove(DWORD handle)
+{
+	Guard g(lockAll);
+	Channel *c = find(handle);
+	if (!c || !c->mixer)
+		return fail(BASS_ERROR_HANDLE, 0);
+	detachSource(c);
+	return ok(1);
+}
+
+HSTREAM BASS_Split_StreamCreate(DWORD channel, DWORD flags, const int *chanmap)
+{
+	Guard g(lockAll);
+	Channel *src = find(channel);
+	if (!src)
+		return fail(BASS_ERROR_HANDLE, 0);
+	if (!(src->flags & BASS_STREAM_DECODE))
+		return fail(BASS_ERROR_DECODE, 0);
+	std::unique_ptr<Channel> c(new Channel());
+	c->kind = SPLIT;
+	c->freq = src->freq;
+	c->chans = src->chans;
+	c->flags = flags;
+	c->source = channel;
+	c->ctype = BASS_CTYPE_STREAM_SPLIT;
+	return newChannel(std::move(c));
+}
+
+BOOL BASS_WADSP_Init(void *win) { return ok(1); }
+BOOL BASS_WADSP_Free(void) { return ok(1); }
+
+} // extern "C"
+
+// ---- recording, ASIO and WASAPI devices: one stand-in each --------------------------------------
+
+namespace {
+bool recordInit = false;
+DWORD recordDevice = 0;
+bool asioInit = false;
+DWORD asioDevice = 0;
+const char *asioChannelNames[2][2] = { { "Out 1", "Out 2" }, { "In 1", "In 2" } };
+}
+
+extern "C" {
+
+BOOL BASS_RecordGetDeviceInfo(DWORD device, BASS_DEVICEINFO *info)
+{
+	Guard g(lockAll);
+	if (device >= 1)
+		return fail(BASS_ERROR_DEVICE, 0);
+	*info = BASS_DEVICEINFO { "Line in (stand-in)", "stub", BASS_DEVICE_ENABLED | BASS_DEVICE_DEFAULT | (recordInit ? BASS_DEVICE_INIT : 0u) };
+	return ok(1);
+}
+
+BOOL BASS_RecordInit(int device)
+{
+	Guard g(lockAll);
+	if (device > 0 || device < -1)
+		return fail(BASS_ERROR_DEVICE, 0);
+	if (recordInit)
+		return fail(BASS_ERROR_ALREADY, 0);
+	recordInit = true;
+	return ok(1);
+}
+
+BOOL BASS_RecordFree(void)
+{
+	Guard g(lockAll);
+	if (!recordInit)
+		return fail(BASS_ERROR_INIT, 0);
+	recordInit = false;
+	return ok(1);
+}
+
+BOOL BASS_RecordSetDevice(DWORD device)
+{
+	Guard g(lockAll);
+	if (device >= 1)
+		return fail(BASS_ERROR_DEVICE, 0);
+	return recordInit ? ok(1) : fail(BASS_ERROR_INIT, 0);
+}
+
+DWORD BASS_RecordGetDevice(void)
+{
+	Guard g(lockAll);
+	return recordInit ? ok(recordDevice) : fail(BASS_ERROR_INIT, (DWORD)-1);
+}
+
+BOOL BASS_RecordGetInfo(BASS_RECORDINFO *info)
+{
+	Guard g(lockAll);
+	if (!recordInit)
+		return fail(BASS_ERROR_INIT, 0);
+	*info = BASS_RECORDINFO { 0, 0, 1, 1, 44100 };
+	return ok(1);
+}
+
+const char *BASS_RecordGetInputName(int input)
+{
+	Guard g(lockAll);
+	if (!recordInit)
+		return fail(BASS_ERROR_INIT, (const char *)nullptr);
+	return input == 0 ? ok("Line in") : fail(BASS_ERROR_ILLPARAM, (const char *)nullptr);
+}
+
+DWORD BASS_RecordGetInput(int input, float *volume)
+{
+	Guard g(lockAll);
+	if (!recordInit)
+		return fail(BASS_ERROR_INIT, (DWORD)-1);
+	if (input != 0 && input != -1)
+		return fail(BASS_ERROR_ILLPARAM, (DWORD)-1);
+	if (volume)
+		*volume = 1.0f;
+	return ok((DWORD)BASS_INPUT_ON);
+}
+
+BOOL BASS_ASIO_GetDeviceInfo(DWORD device, BASS_ASIO_DEVICEINFO *info)
+{
+	if (device >= 1)
+		return fail(BASS_ERROR_DEVICE, 0);
+	*info = BASS_ASIO_DEVICEINFO { "ASIO stand-in", "stub" };
+	return ok(1);
+}
+
+BOOL BASS_ASIO_Init(int device, DWORD flags)
+{
+	Guard g(lockAll);
+	if (device > 0 || device < -1)
+		return fail(BASS_ERROR_DEVICE, 0);
+	if (asioInit)
+		return fail(BASS_ERROR_ALREADY, 0);
+	asioInit = true;
+	return ok(1);
+}
+
+BOOL BASS_ASIO_Free(void)
+{
+	Guard g(lockAll);
+	if (!asioInit)
+		return fail(BASS_ERROR_INIT, 0);
+	BASS_ASIO_Stop();
+	asioInit = false;
+	return ok(1);
+}
+
+BOOL BASS_ASIO_SetDevice(DWORD device)
+{
+	Guard g(lockAll);
+	if (device >= 1)
+		return fail(BASS_ERROR_DEVICE, 0);
+	asioDevice = device;
+	return asioInit ? ok(1) : fail(BASS_ERROR_INIT, 0);
+}
+
+DWORD BASS_ASIO_GetDevice(void)
+{
+	Guard g(lockAll);
+	return asioInit ? ok(asioDevice) : fail(BASS_ERROR_INIT, (DWORD)-1);
+}
+
+BOOL BASS_ASIO_GetInfo(BASS_ASIO_INFO *info)
+{
+	Guard g(lockAll);
+	if (!asioInit)
+		return fail(BASS_ERROR_INIT, 0);
+	*info = BASS_ASIO_INFO { "ASIO stand-in", 2, 2, 2, 64, 4096, 512, 64 };
+	return ok(1);
+}
+
+BOOL BASS_ASIO_ChannelGetInfo(BOOL input, DWORD channel, BASS_ASIO_CHANNELINFO *info)
+{
+	Guard g(lockAll);
+	if (!asioInit)
+		return fail(BASS_ERROR_INIT, 0);
+	if (channel >= 2)
+		return fail(BASS_ERROR_ILLPARAM, 0);
+	*info = BASS_ASIO_CHANNELINFO { 0, 19, asioChannelNames[input ? 1 : 0][channel] };
+	return ok(1);
+}
+
+BOOL BASS_ASIO_Stop(void)
+{
+	Guard g(lockAll);
+	return asioInit ? ok(1) : fail(BASS_ERROR_INIT, 0);
+}
+
+BOOL BASS_WASAPI_GetDeviceInfo(DWORD device, BASS_WASAPI_DEVICEINFO *info)
+{
+	if (device >= 2)
+		return fail(BASS_ERROR_DEVICE, 0);
+	if (device == 0)
+		*info = BASS_WASAPI_DEVICEINFO { "Speakers (stand-in)", "stub-out", BASS_WASAPI_TYPE_SPEAKERS, BASS_DEVICE_ENABLED | BASS_DEVICE_DEFAULT, 0.003f, 0.01f, 44100, 2 };
+	else
+		*info = BASS_WASAPI_DEVICEINFO { "Microphone (stand-in)", "stub-in", BASS_WASAPI_TYPE_MICROPHONE, BASS_DEVICE_ENABLED | BASS_DEVICE_DEFAULT | BASS_DEVICE_INPUT, 0.003f, 0.01f, 44100, 2 };
+	return ok(1);
+}
+
+} // extern "C"
