@@ -85,9 +85,11 @@ namespace VelriFen_Restarter
                 Process[] processList = Process.GetProcessesByName("VelriFen Updater");
                 if (processList != null && processList.Length > 0)
                 {
-                    // WaitForExit takes milliseconds, so 900000 is 15 minutes; if the updater is
-                    // already gone no wait happens and the result stays true.
-                    noTimeOut = processList[0].WaitForExit(900000);
+                    // Polls once per second, 900 tries, so 15 minutes: Mono cannot block on a
+                    // process it did not start (WaitForExit returns false at once there).
+                    for (int i = 0; i < 900 && !processList[0].HasExited; i++)
+                        System.Threading.Thread.Sleep(1000);
+                    noTimeOut = processList[0].HasExited;
                 }
             }
             catch
