@@ -22,7 +22,7 @@ namespace BASS_NFX
 		extern private static IntPtr _NewEasyBufferStream(UInt32 channel, Int32 priority);
 
 		[return: MarshalAs(UnmanagedType.SysInt)]
-		[DllImport("BASS_NFX_DSP_BufferStream_Plain", CallingConvention = CallingConvention.ThisCall)]
+		[DllImport("BASS_NFX_DSP_BufferStream_Plain", EntryPoint = "_NewEasyBufferStreamEmpty", CallingConvention = CallingConvention.ThisCall)]
 		extern private static IntPtr _NewEasyBufferStream();
 
 		/// <summary>

@@ -21,7 +21,7 @@ namespace BASS_NFX
 		extern private static IntPtr _NewEasyResampler(UInt32 channel, Int32 priority);
 
 		[return: MarshalAs(UnmanagedType.SysInt)]
-		[DllImport("BASS_NFX_DSP_Resampler_Plain", CallingConvention = CallingConvention.ThisCall)]
+		[DllImport("BASS_NFX_DSP_Resampler_Plain", EntryPoint = "_NewEasyResamplerEmpty", CallingConvention = CallingConvention.ThisCall)]
 		extern private static IntPtr _NewEasyResampler();
 
 		/// <summary>

@@ -25,7 +25,7 @@ namespace BASS_NFX
 		[DllImport("BASS_NFX_DSP_StreamCopy_Plain", CallingConvention = CallingConvention.ThisCall)]
 		extern private static IntPtr _NewEasyDSPStreamCopy(UInt32 channel, Int32 priority);
 		[return: MarshalAs(UnmanagedType.SysInt)]
-		[DllImport("BASS_NFX_DSP_StreamCopy_Plain", CallingConvention = CallingConvention.ThisCall)]
+		[DllImport("BASS_NFX_DSP_StreamCopy_Plain", EntryPoint = "_NewEasyDSPStreamCopyEmpty", CallingConvention = CallingConvention.ThisCall)]
 		extern private static IntPtr _NewEasyDSPStreamCopy();
 
 		/// <summary>
