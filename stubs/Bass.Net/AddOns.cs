@@ -56,3 +56,21 @@ namespace Un4seen.Bass.AddOn.Fx
 		public static extern int BASS_FX_GetVersion();
 	}
 }
+
+namespace Un4seen.Bass.AddOn.Wma
+{
+	[Flags]
+	public enum BASSWMAEncode
+	{
+		BASS_WMA_ENCODE_DEFAULT = 0,
+	}
+
+	public sealed class BassWma
+	{
+		[DllImport("bass")]
+		public static extern int BASS_WMA_EncodeOpenFile(int freq, int chans, BASSWMAEncode flags, int bitrate, string file);
+
+		[DllImport("bass")]
+		public static extern bool BASS_WMA_EncodeClose(int handle);
+	}
+}

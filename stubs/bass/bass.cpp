@@ -5,6 +5,7 @@
 // device1.wav there (32-bit float, one WAV channel per speaker).
 #include "bass.h"
 #include <dlfcn.h>
+#include <algorithm>
 #include <atomic>
 #include <chrono>
 #include <cmath>
@@ -43,6 +44,96 @@ enum Kind { FILESTREAM, PUSH, USER, MIXER, SPLIT, RECORD };
 
 struct Dsp { HDSP handle; DSPPROC *proc; void *user; int priority; };
 
+// Tempo and beat detection of BASS_FX on the data leaving a channel: an energy envelope of 200
+// hops a second, a beat where a hop's energy jumps above the recent ones, and a tempo from the
+// autocorrelation of the envelope's rises between the lags of the max and min BPM.
+struct Analysis
+{
+	BPMPROC *bpmProc = nullptr;
+	BPMBEATPROC *beatProc = nullptr;
+	void *user = nullptr;
+	double period = 0;
+	int minLag = 0, maxLag = 0;
+	size_t hop = 220, inHop = 0, nextReport = 0;
+	uint64_t frames = 0;
+	double energy = 0;
+	std::vector<float> envelope, rises;
+	uint64_t lastBeat = 0;
+	bool beaten = false;
+
+	void feed(DWORD chan, const float *data, size_t count, DWORD chans, DWORD freq)
+	{
+		hop = freq / 200;
+		for (size_t f = 0; f < count / chans; f++, frames++)
+		{
+			float mono = 0;
+			for (DWORD c = 0; c < chans; c++)
+				mono += data[f * chans + c] / chans;
+			energy += mono * mono;
+			if (++inHop < hop)
+				continue;
+			hopDone(chan, freq, (float)(energy / hop));
+			inHop = 0;
+			energy = 0;
+		}
+	}
+
+	void hopDone(DWORD chan, DWORD freq, float e)
+	{
+		size_t n = envelope.size();
+		float recent = 0;
+		for (size_t i = n > 40 ? n - 40 : 0; i < n; i++)
+			recent = std::max(recent, envelope[i]);
+		rises.push_back(n ? std::max(0.0f, e - envelope[n - 1]) : 0.0f);
+		envelope.push_back(e);
+		uint64_t start = frames + 1 - hop;
+		if (beatProc && e > 1e-6f && e > 4 * recent && (!beaten || start - lastBeat > freq / 10))
+		{
+			beaten = true;
+			lastBeat = start;
+			beatProc(chan, (double)start / freq, user);
+		}
+		if (bpmProc && envelope.size() >= nextReport)
+		{
+			nextReport = envelope.size() + (size_t)(period * 200);
+			float bpm = tempo();
+			if (bpm > 0)
+				bpmProc(chan, bpm, user);
+		}
+	}
+
+	double correlation(int lag) const
+	{
+		double sum = 0;
+		for (size_t i = lag; i < rises.size(); i++)
+			sum += rises[i] * rises[i - lag];
+		return sum / (rises.size() - lag);
+	}
+
+	// The shortest lag whose correlation comes near the best, refined between its neighbours.
+	float tempo() const
+	{
+		int top = std::min<int>(maxLag, (int)rises.size() / 2);
+		if (top <= minLag)
+			return 0;
+		std::vector<double> r(top + 2, 0.0);
+		double best = 0;
+		for (int lag = std::max(1, minLag - 1); lag <= top + 1; lag++)
+			best = std::max(best, r[lag] = correlation(lag));
+		if (best <= 0)
+			return 0;
+		for (int lag = minLag; lag <= top; lag++)
+		{
+			if (r[lag] < 0.9 * best || r[lag] < r[lag + 1])
+				continue;
+			double a = r[lag - 1], b = r[lag], c = r[lag + 1], d = a - 2 * b + c;
+			double shift = d < 0 ? 0.5 * (a - c) / d : 0;
+			return (float)(60.0 * 200 / (lag + shift));
+		}
+		return 0;
+	}
+};
+
 struct Channel;
 
 // A mixer's source: its frames at the source's rate, already in the mixer's channel count.
@@ -64,6 +155,7 @@ struct Channel
 	DWORD mixer = 0, source = 0;
 	std::vector<Dsp> dsps;
 	std::vector<HFX> fx;
+	std::unique_ptr<Analysis> bpm, beat;
 
 	bool isFloat() const { return (flags & BASS_SAMPLE_FLOAT) != 0; }
 	DWORD frameBytes() const { return chans * (isFloat() ? 4 : 2); }
@@ -251,6 +343,14 @@ DWORD channelRead(Channel *c, void *buffer, DWORD bytes)
 			break;
 		d.proc(d.handle, handle, buffer, got, d.user);
 	}
+	if ((c = find(handle)) && (c->bpm || c->beat))
+	{
+		std::vector<float> f(got / (c->isFloat() ? 4 : 2));
+		toFloat((const uint8_t *)buffer, c->isFloat(), f.size(), f.data());
+		for (Analysis *a : { c->bpm.get(), c->beat.get() })
+			if (a)
+				a->feed(handle, f.data(), f.size(), c->chans, c->freq);
+	}
 	return got;
 }
 
@@ -424,6 +524,7 @@ bool readWav(const char *file, Channel &c)
 }
 
 std::map<HPLUGIN, void *> plugins;
+std::map<HWMENCODE, FILE *> encoders;
 
 } // namespace
 
@@ -839,6 +940,91 @@ HSTREAM BASS_Split_StreamCreate(DWORD channel, DWORD flags, const int *chanmap)
 	c->source = channel;
 	c->ctype = BASS_CTYPE_STREAM_SPLIT;
 	return newChannel(std::move(c));
+}
+
+BOOL BASS_FX_BPM_CallbackSet(DWORD handle, BPMPROC *proc, double period, DWORD minMaxBPM, DWORD flags, void *user)
+{
+	Guard g(lockAll);
+	Channel *c = find(handle);
+	if (!c)
+		return fail(BASS_ERROR_HANDLE, 0);
+	DWORD minBpm = minMaxBPM & 0xFFFF, maxBpm = minMaxBPM >> 16;
+	if (!proc || period <= 0 || (minMaxBPM && (!minBpm || maxBpm <= minBpm)))
+		return fail(BASS_ERROR_ILLPARAM, 0);
+	c->bpm.reset(new Analysis());
+	c->bpm->bpmProc = proc;
+	c->bpm->user = user;
+	c->bpm->period = period;
+	c->bpm->minLag = (int)(60.0 * 200 / (minMaxBPM ? maxBpm : 230));
+	c->bpm->maxLag = (int)(60.0 * 200 / (minMaxBPM ? minBpm : 45));
+	c->bpm->nextReport = (size_t)(period * 200);
+	return ok(1);
+}
+
+BOOL BASS_FX_BPM_Free(DWORD handle)
+{
+	Guard g(lockAll);
+	Channel *c = find(handle);
+	if (!c || !c->bpm)
+		return fail(BASS_ERROR_HANDLE, 0);
+	c->bpm.reset();
+	return ok(1);
+}
+
+BOOL BASS_FX_BPM_BeatCallbackSet(DWORD handle, BPMBEATPROC *proc, void *user)
+{
+	Guard g(lockAll);
+	Channel *c = find(handle);
+	if (!c)
+		return fail(BASS_ERROR_HANDLE, 0);
+	if (!proc)
+		return fail(BASS_ERROR_ILLPARAM, 0);
+	c->beat.reset(new Analysis());
+	c->beat->beatProc = proc;
+	c->beat->user = user;
+	return ok(1);
+}
+
+BOOL BASS_FX_BPM_BeatFree(DWORD handle)
+{
+	Guard g(lockAll);
+	Channel *c = find(handle);
+	if (!c || !c->beat)
+		return fail(BASS_ERROR_HANDLE, 0);
+	c->beat.reset();
+	return ok(1);
+}
+
+// The WMA encoder (Windows Media) can't be had: this plain stand-in writes what it gets to the
+// file unencoded.
+HWMENCODE BASS_WMA_EncodeOpenFile(DWORD freq, DWORD chans, DWORD flags, DWORD bitrate, const char *file)
+{
+	Guard g(lockAll);
+	FILE *f = fopen(file, "wb");
+	if (!f)
+		return fail(BASS_ERROR_FILEOPEN, 0);
+	encoders[nextHandle] = f;
+	return ok(nextHandle++);
+}
+
+BOOL BASS_WMA_EncodeWrite(HWMENCODE handle, const void *buffer, DWORD length)
+{
+	Guard g(lockAll);
+	auto it = encoders.find(handle);
+	if (it == encoders.end())
+		return fail(BASS_ERROR_HANDLE, 0);
+	return fwrite(buffer, 1, length, it->second) == length ? ok(1) : fail(BASS_ERROR_UNKNOWN, 0);
+}
+
+BOOL BASS_WMA_EncodeClose(HWMENCODE handle)
+{
+	Guard g(lockAll);
+	auto it = encoders.find(handle);
+	if (it == encoders.end())
+		return fail(BASS_ERROR_HANDLE, 0);
+	fclose(it->second);
+	encoders.erase(it);
+	return ok(1);
 }
 
 BOOL BASS_WADSP_Init(void *win) { return ok(1); }
