@@ -356,15 +356,96 @@ DWORD channelRead(Channel *c, void *buffer, DWORD bytes)
 
 // ---- output devices -------------------------------------------------------------------------
 
+// What a stand-in output plays, written to NAME.wav in BASS_STUB_OUTPUT_DIR when that is set:
+// 32-bit float, one WAV channel a speaker.
+struct WavOut
+{
+	FILE *file = nullptr;
+	uint32_t bytes = 0, chans = 2, rate = 44100;
+
+	void open(const char *name, DWORD freq, DWORD channels)
+	{
+		const char *dir = getenv("BASS_STUB_OUTPUT_DIR");
+		if (!dir || !*dir)
+			return;
+		bytes = 0;
+		rate = freq;
+		chans = channels;
+		if ((file = fopen((std::string(dir) + "/" + name + ".wav").c_str(), "wb")))
+			header();
+	}
+
+	void write(const float *data, size_t count)
+	{
+		if (!file)
+			return;
+		fwrite(data, 4, count, file);
+		bytes += (uint32_t)(count * 4);
+	}
+
+	void close()
+	{
+		if (!file)
+			return;
+		header();
+		fclose(file);
+		file = nullptr;
+	}
+
+	void header()
+	{
+		uint32_t riff = 36 + bytes, byteRate = rate * chans * 4, fmtSize = 16;
+		uint16_t format = 3, ch = (uint16_t)chans, align = (uint16_t)(chans * 4), bits = 32;
+		fseek(file, 0, SEEK_SET);
+		fwrite("RIFF", 1, 4, file); fwrite(&riff, 4, 1, file); fwrite("WAVEfmt ", 1, 8, file);
+		fwrite(&fmtSize, 4, 1, file); fwrite(&format, 2, 1, file); fwrite(&ch, 2, 1, file);
+		fwrite(&rate, 4, 1, file); fwrite(&byteRate, 4, 1, file); fwrite(&align, 2, 1, file);
+		fwrite(&bits, 2, 1, file); fwrite("data", 1, 4, file); fwrite(&bytes, 4, 1, file);
+		fseek(file, 0, SEEK_END);
+	}
+};
+
+// A stand-in device's clock: a thread that hands tick the frames due every period, in real time,
+// until running is cleared.
+struct Clock
+{
+	std::thread thread;
+	std::atomic<bool> running { false };
+
+	template <typename Tick> void start(DWORD freq, DWORD periodMs, Tick tick)
+	{
+		running = true;
+		thread = std::thread([this, freq, periodMs, tick]() mutable {
+			auto begin = std::chrono::steady_clock::now();
+			uint64_t done = 0;
+			while (running)
+			{
+				std::this_thread::sleep_for(std::chrono::milliseconds(std::max<DWORD>(periodMs, 5)));
+				double elapsed = std::chrono::duration<double>(std::chrono::steady_clock::now() - begin).count();
+				uint64_t due = (uint64_t)(elapsed * freq);
+				if (due > done && running)
+					tick((size_t)(due - done));
+				done = due;
+			}
+		});
+	}
+
+	// Called without the lock, since tick takes it.
+	void stop()
+	{
+		running = false;
+		if (thread.joinable() && thread.get_id() != std::this_thread::get_id())
+			thread.join();
+	}
+};
+
 struct Device
 {
 	const char *name, *driver;
 	bool init = false;
 	DWORD freq = 44100, flags = 0;
-	std::thread thread;
-	std::atomic<bool> running { false };
-	FILE *wav = nullptr;
-	uint32_t wavBytes = 0;
+	Clock clock;
+	WavOut wav;
 
 	DWORD speakers() const { return (flags & BASS_DEVICE_SPEAKERS) ? 8 : 2; }
 };
@@ -372,18 +453,35 @@ struct Device
 Device outputs[2] = { { "No sound", "" }, { "Default", "stub" } };
 DWORD currentDevice = 0;
 
-void writeWavHeader(Device &d)
+bool readWav(const char *file, Channel &c);
+
+// The input every stand-in input device hears: the WAV file named by BASS_STUB_INPUT_WAV, from its
+// start when the device starts, then silence.
+struct Input
 {
-	uint32_t chans = d.speakers(), rate = d.freq, riff = 36 + d.wavBytes, byteRate = rate * chans * 4;
-	uint16_t format = 3, ch = (uint16_t)chans, align = (uint16_t)(chans * 4), bits = 32;
-	uint32_t fmtSize = 16;
-	fseek(d.wav, 0, SEEK_SET);
-	fwrite("RIFF", 1, 4, d.wav); fwrite(&riff, 4, 1, d.wav); fwrite("WAVEfmt ", 1, 8, d.wav);
-	fwrite(&fmtSize, 4, 1, d.wav); fwrite(&format, 2, 1, d.wav); fwrite(&ch, 2, 1, d.wav);
-	fwrite(&rate, 4, 1, d.wav); fwrite(&byteRate, 4, 1, d.wav); fwrite(&align, 2, 1, d.wav);
-	fwrite(&bits, 2, 1, d.wav); fwrite("data", 1, 4, d.wav); fwrite(&d.wavBytes, 4, 1, d.wav);
-	fseek(d.wav, 0, SEEK_END);
-}
+	Channel wav;
+	size_t position = 0;
+
+	void open()
+	{
+		const char *file = getenv("BASS_STUB_INPUT_WAV");
+		wav.samples.clear();
+		position = 0;
+		if (file && *file)
+			readWav(file, wav);
+	}
+
+	// Frames of chans channels, as floats.
+	void read(float *out, size_t frames, DWORD chans)
+	{
+		size_t have = wav.chans ? wav.samples.size() / wav.chans : 0;
+		size_t n = position < have ? std::min(frames, have - position) : 0;
+		std::fill(out, out + frames * chans, 0.0f);
+		if (n)
+			mapChannels(&wav.samples[position * wav.chans], wav.chans, n, chans, out);
+		position += n;
+	}
+};
 
 // Mixes every playing channel of the device into frames of its speakers; a stereo channel goes to
 // the speaker pair its flags name.
@@ -422,34 +520,13 @@ void renderDevice(DWORD dev, float *out, size_t frames)
 	}
 }
 
-void deviceThread(DWORD dev)
+void deviceTick(DWORD dev, size_t frames)
 {
+	Guard g(lockAll);
 	Device &d = outputs[dev];
-	auto start = std::chrono::steady_clock::now();
-	uint64_t done = 0;
-	while (d.running)
-	{
-		DWORD period;
-		{
-			Guard g(lockAll);
-			period = std::max<DWORD>(config[BASS_CONFIG_UPDATEPERIOD], 5);
-		}
-		std::this_thread::sleep_for(std::chrono::milliseconds(period));
-		Guard g(lockAll);
-		double elapsed = std::chrono::duration<double>(std::chrono::steady_clock::now() - start).count();
-		uint64_t due = (uint64_t)(elapsed * d.freq);
-		if (due <= done)
-			continue;
-		size_t frames = (size_t)(due - done);
-		std::vector<float> out(frames * d.speakers(), 0.0f);
-		renderDevice(dev, out.data(), frames);
-		done = due;
-		if (d.wav)
-		{
-			fwrite(out.data(), 4, out.size(), d.wav);
-			d.wavBytes += (uint32_t)(out.size() * 4);
-		}
-	}
+	std::vector<float> out(frames * d.speakers(), 0.0f);
+	renderDevice(dev, out.data(), frames);
+	d.wav.write(out.data(), out.size());
 }
 
 HSTREAM newChannel(std::unique_ptr<Channel> c)
@@ -525,6 +602,7 @@ bool readWav(const char *file, Channel &c)
 
 std::map<HPLUGIN, void *> plugins;
 std::map<HWMENCODE, FILE *> encoders;
+void stopRecording(std::unique_lock<std::recursive_mutex> &g, HRECORD handle);
 
 } // namespace
 
@@ -580,16 +658,8 @@ BOOL BASS_Init(int device, DWORD freq, DWORD flags, void *win)
 	currentDevice = device;
 	if (device == 1)
 	{
-		const char *dir = getenv("BASS_STUB_OUTPUT_DIR");
-		if (dir && *dir)
-		{
-			std::string path = std::string(dir) + "/device1.wav";
-			d.wavBytes = 0;
-			if ((d.wav = fopen(path.c_str(), "wb")))
-				writeWavHeader(d);
-		}
-		d.running = true;
-		d.thread = std::thread(deviceThread, (DWORD)device);
+		d.wav.open("device1", d.freq, d.speakers());
+		d.clock.start(d.freq, config[BASS_CONFIG_UPDATEPERIOD], [](size_t frames) { deviceTick(1, frames); });
 	}
 	return ok(1);
 }
@@ -600,13 +670,9 @@ BOOL BASS_Free(void)
 	Device &d = outputs[currentDevice];
 	if (!d.init)
 		return fail(BASS_ERROR_INIT, 0);
-	d.running = false;
-	if (d.thread.joinable())
-	{
-		g.unlock();
-		d.thread.join();
-		g.lock();
-	}
+	g.unlock();
+	d.clock.stop();
+	g.lock();
 	std::vector<DWORD> owned;
 	for (auto &entry : channels)
 		if (entry.second->device == currentDevice)
@@ -614,12 +680,7 @@ BOOL BASS_Free(void)
 	for (DWORD h : owned)
 		if (find(h))
 			freeChannel(h);
-	if (d.wav)
-	{
-		writeWavHeader(d);
-		fclose(d.wav);
-		d.wav = nullptr;
-	}
+	d.wav.close();
 	d.init = false;
 	return ok(1);
 }
@@ -787,11 +848,14 @@ BOOL BASS_ChannelPlay(DWORD handle, BOOL restart)
 
 BOOL BASS_ChannelStop(DWORD handle)
 {
-	Guard g(lockAll);
+	std::unique_lock<std::recursive_mutex> g(lockAll);
 	Channel *c = find(handle);
 	if (!c)
 		return fail(BASS_ERROR_HANDLE, 0);
-	c->playing = false;
+	if (c->kind == RECORD)
+		stopRecording(g, handle);
+	else
+		c->playing = false;
 	return ok(1);
 }
 
@@ -1040,6 +1104,73 @@ DWORD recordDevice = 0;
 bool asioInit = false;
 DWORD asioDevice = 0;
 const char *asioChannelNames[2][2] = { { "Out 1", "Out 2" }, { "In 1", "In 2" } };
+
+// A recording: its clock hands the input to the RECORDPROC every period, in the channel's format.
+struct Recording { Clock clock; Input input; };
+std::map<HRECORD, std::unique_ptr<Recording>> recordings;
+
+void stopRecording(std::unique_lock<std::recursive_mutex> &g, HRECORD handle)
+{
+	auto it = recordings.find(handle);
+	if (it == recordings.end())
+		return;
+	std::unique_ptr<Recording> r = std::move(it->second);
+	recordings.erase(it);
+	channels.erase(handle);
+	g.unlock();
+	r->clock.stop();
+	g.lock();
+}
+
+// The ASIO device: 2 inputs and 2 outputs of 32-bit float at 44100 Hz; its clock calls the enabled
+// channels' procs every buffer, inputs first, and writes the outputs to asio.wav.
+struct AsioChannel { ASIOPROC *proc = nullptr; void *user = nullptr; };
+AsioChannel asioChannels[2][2];
+Clock asioClock;
+Input asioInput;
+WavOut asioWav;
+
+void asioTick(size_t frames)
+{
+	std::vector<float> in(frames * 2), out(frames * 2, 0.0f), mono(frames);
+	asioInput.read(in.data(), frames, 2);
+	for (int input = 1; input >= 0; input--)
+		for (int ch = 0; ch < 2; ch++)
+		{
+			AsioChannel a;
+			{
+				Guard g(lockAll);
+				a = asioChannels[input][ch];
+			}
+			if (!a.proc)
+				continue;
+			for (size_t f = 0; f < frames; f++)
+				mono[f] = input ? in[f * 2 + ch] : 0.0f;
+			a.proc(input, ch, mono.data(), (DWORD)(frames * 4), a.user);
+			for (size_t f = 0; !input && f < frames; f++)
+				out[f * 2 + ch] = mono[f];
+		}
+	Guard g(lockAll);
+	asioWav.write(out.data(), out.size());
+}
+
+// The WASAPI devices: 0 an output, 1 an input; each inited one has a clock that calls its proc
+// every period with 32-bit float data, and an output writes what it gets to wasapi0.wav.
+struct Wasapi { bool init = false; DWORD freq = 44100, chans = 2; WASAPIPROC *proc = nullptr; void *user = nullptr; Clock clock; Input input; WavOut wav; float period = 0.01f; };
+Wasapi wasapi[2];
+DWORD wasapiDevice = 0;
+
+void wasapiTick(DWORD dev, size_t frames)
+{
+	Wasapi &w = wasapi[dev];
+	std::vector<float> data(frames * w.chans, 0.0f);
+	if (dev == 1)
+		w.input.read(data.data(), frames, w.chans);
+	DWORD got = w.proc(data.data(), (DWORD)(data.size() * 4), w.user);
+	Guard g(lockAll);
+	if (dev == 0)
+		w.wav.write(data.data(), std::min<size_t>(got / 4, data.size()));
+}
 }
 
 extern "C" {
@@ -1066,9 +1197,11 @@ BOOL BASS_RecordInit(int device)
 
 BOOL BASS_RecordFree(void)
 {
-	Guard g(lockAll);
+	std::unique_lock<std::recursive_mutex> g(lockAll);
 	if (!recordInit)
 		return fail(BASS_ERROR_INIT, 0);
+	while (!recordings.empty())
+		stopRecording(g, recordings.begin()->first);
 	recordInit = false;
 	return ok(1);
 }
@@ -1116,6 +1249,35 @@ DWORD BASS_RecordGetInput(int input, float *volume)
 	return ok((DWORD)BASS_INPUT_ON);
 }
 
+HRECORD BASS_RecordStart(DWORD freq, DWORD chans, DWORD flags, RECORDPROC *proc, void *user)
+{
+	Guard g(lockAll);
+	if (!recordInit)
+		return fail(BASS_ERROR_INIT, 0);
+	if (!freq || !chans || !proc)
+		return fail(BASS_ERROR_ILLPARAM, 0);
+	std::unique_ptr<Channel> c(new Channel());
+	c->kind = RECORD;
+	c->freq = freq;
+	c->chans = chans;
+	c->flags = flags & 0xFFFF;
+	c->ctype = BASS_CTYPE_RECORD;
+	HRECORD h = newChannel(std::move(c));
+	Recording *r = (recordings[h] = std::unique_ptr<Recording>(new Recording())).get();
+	r->input.open();
+	DWORD period = flags >> 16 ? flags >> 16 : 100;
+	bool isFloat = (flags & BASS_SAMPLE_FLOAT) != 0;
+	r->clock.start(freq, period, [r, h, chans, isFloat, proc, user](size_t frames) {
+		std::vector<float> f(frames * chans);
+		r->input.read(f.data(), frames, chans);
+		std::vector<uint8_t> data(f.size() * (isFloat ? 4 : 2));
+		fromFloat(f.data(), f.size(), isFloat, data.data());
+		if (!proc(h, data.data(), (DWORD)data.size(), user))
+			r->clock.running = false;
+	});
+	return ok(h);
+}
+
 BOOL BASS_ASIO_GetDeviceInfo(DWORD device, BASS_ASIO_DEVICEINFO *info)
 {
 	if (device >= 1)
@@ -1141,6 +1303,9 @@ BOOL BASS_ASIO_Free(void)
 	if (!asioInit)
 		return fail(BASS_ERROR_INIT, 0);
 	BASS_ASIO_Stop();
+	for (auto &side : asioChannels)
+		for (AsioChannel &a : side)
+			a = AsioChannel();
 	asioInit = false;
 	return ok(1);
 }
@@ -1180,10 +1345,45 @@ BOOL BASS_ASIO_ChannelGetInfo(BOOL input, DWORD channel, BASS_ASIO_CHANNELINFO *
 	return ok(1);
 }
 
-BOOL BASS_ASIO_Stop(void)
+BOOL BASS_ASIO_ChannelEnable(BOOL input, DWORD channel, ASIOPROC *proc, void *user)
 {
 	Guard g(lockAll);
-	return asioInit ? ok(1) : fail(BASS_ERROR_INIT, 0);
+	if (!asioInit)
+		return fail(BASS_ERROR_INIT, 0);
+	if (channel >= 2)
+		return fail(BASS_ERROR_ILLPARAM, 0);
+	asioChannels[input ? 1 : 0][channel] = AsioChannel { proc, user };
+	return ok(1);
+}
+
+double BASS_ASIO_GetRate(void)
+{
+	return asioInit ? ok(44100.0) : fail(BASS_ERROR_INIT, -1.0);
+}
+
+BOOL BASS_ASIO_Start(DWORD buflen, DWORD threads)
+{
+	Guard g(lockAll);
+	if (!asioInit)
+		return fail(BASS_ERROR_INIT, 0);
+	if (asioClock.running)
+		return fail(BASS_ERROR_ALREADY, 0);
+	asioInput.open();
+	asioWav.open("asio", 44100, 2);
+	asioClock.start(44100, (buflen ? buflen : 512) * 1000 / 44100, asioTick);
+	return ok(1);
+}
+
+BOOL BASS_ASIO_Stop(void)
+{
+	std::unique_lock<std::recursive_mutex> g(lockAll);
+	if (!asioInit)
+		return fail(BASS_ERROR_INIT, 0);
+	g.unlock();
+	asioClock.stop();
+	g.lock();
+	asioWav.close();
+	return ok(1);
 }
 
 BOOL BASS_WASAPI_GetDeviceInfo(DWORD device, BASS_WASAPI_DEVICEINFO *info)
@@ -1194,6 +1394,76 @@ BOOL BASS_WASAPI_GetDeviceInfo(DWORD device, BASS_WASAPI_DEVICEINFO *info)
 		*info = BASS_WASAPI_DEVICEINFO { "Speakers (stand-in)", "stub-out", BASS_WASAPI_TYPE_SPEAKERS, BASS_DEVICE_ENABLED | BASS_DEVICE_DEFAULT, 0.003f, 0.01f, 44100, 2 };
 	else
 		*info = BASS_WASAPI_DEVICEINFO { "Microphone (stand-in)", "stub-in", BASS_WASAPI_TYPE_MICROPHONE, BASS_DEVICE_ENABLED | BASS_DEVICE_DEFAULT | BASS_DEVICE_INPUT, 0.003f, 0.01f, 44100, 2 };
+	return ok(1);
+}
+
+BOOL BASS_WASAPI_Init(int device, DWORD freq, DWORD chans, DWORD flags, float buffer, float period, WASAPIPROC *proc, void *user)
+{
+	Guard g(lockAll);
+	if (device == -1)
+		device = 0;
+	if (device < 0 || device >= 2)
+		return fail(BASS_ERROR_DEVICE, 0);
+	Wasapi &w = wasapi[device];
+	if (w.init)
+		return fail(BASS_ERROR_ALREADY, 0);
+	if (!proc)
+		return fail(BASS_ERROR_ILLPARAM, 0);
+	w.init = true;
+	w.freq = freq ? freq : 44100;
+	w.chans = chans ? chans : 2;
+	w.proc = proc;
+	w.user = user;
+	w.period = period > 0 ? period : 0.01f;
+	wasapiDevice = device;
+	return ok(1);
+}
+
+BOOL BASS_WASAPI_SetDevice(DWORD device)
+{
+	Guard g(lockAll);
+	if (device >= 2)
+		return fail(BASS_ERROR_DEVICE, 0);
+	wasapiDevice = device;
+	return wasapi[device].init ? ok(1) : fail(BASS_ERROR_INIT, 0);
+}
+
+BOOL BASS_WASAPI_Start(void)
+{
+	Guard g(lockAll);
+	DWORD dev = wasapiDevice;
+	Wasapi &w = wasapi[dev];
+	if (!w.init)
+		return fail(BASS_ERROR_INIT, 0);
+	if (w.clock.running)
+		return ok(1);
+	if (dev == 1)
+		w.input.open();
+	else
+		w.wav.open("wasapi0", w.freq, w.chans);
+	w.clock.start(w.freq, (DWORD)(w.period * 1000), [dev](size_t frames) { wasapiTick(dev, frames); });
+	return ok(1);
+}
+
+BOOL BASS_WASAPI_Stop(BOOL reset)
+{
+	std::unique_lock<std::recursive_mutex> g(lockAll);
+	Wasapi &w = wasapi[wasapiDevice];
+	if (!w.init)
+		return fail(BASS_ERROR_INIT, 0);
+	g.unlock();
+	w.clock.stop();
+	g.lock();
+	w.wav.close();
+	return ok(1);
+}
+
+BOOL BASS_WASAPI_Free(void)
+{
+	Guard g(lockAll);
+	if (!BASS_WASAPI_Stop(1))
+		return 0;
+	wasapi[wasapiDevice].init = false;
 	return ok(1);
 }
 

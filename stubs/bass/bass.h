@@ -169,6 +169,7 @@ typedef DWORD (WASAPIPROC)(void *buffer, DWORD length, void *user);
 DWORD BASS_WASAPI_GetVersion(void);
 BOOL BASS_WASAPI_GetDeviceInfo(DWORD device, BASS_WASAPI_DEVICEINFO *info);
 BOOL BASS_WASAPI_Init(int device, DWORD freq, DWORD chans, DWORD flags, float buffer, float period, WASAPIPROC *proc, void *user);
+BOOL BASS_WASAPI_SetDevice(DWORD device);
 BOOL BASS_WASAPI_Start(void);
 BOOL BASS_WASAPI_Stop(BOOL reset);
 BOOL BASS_WASAPI_Free(void);
