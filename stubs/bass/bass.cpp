@@ -1299,10 +1299,9 @@ BOOL BASS_ASIO_Init(int device, DWORD flags)
 
 BOOL BASS_ASIO_Free(void)
 {
+	if (!BASS_ASIO_Stop())
+		return 0;
 	Guard g(lockAll);
-	if (!asioInit)
-		return fail(BASS_ERROR_INIT, 0);
-	BASS_ASIO_Stop();
 	for (auto &side : asioChannels)
 		for (AsioChannel &a : side)
 			a = AsioChannel();
@@ -1460,9 +1459,9 @@ BOOL BASS_WASAPI_Stop(BOOL reset)
 
 BOOL BASS_WASAPI_Free(void)
 {
-	Guard g(lockAll);
 	if (!BASS_WASAPI_Stop(1))
 		return 0;
+	Guard g(lockAll);
 	wasapi[wasapiDevice].init = false;
 	return ok(1);
 }
