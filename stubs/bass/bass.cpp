@@ -859,13 +859,6 @@ BOOL BASS_ChannelStop(DWORD handle)
 	return ok(1);
 }
 
-DWORD BASS_ChannelIsActive(DWORD handle)
-{
-	Guard g(lockAll);
-	Channel *c = find(handle);
-	return ok(c && c->playing ? BASS_ACTIVE_PLAYING : BASS_ACTIVE_STOPPED);
-}
-
 BOOL BASS_ChannelGetInfo(DWORD handle, BASS_CHANNELINFO *info)
 {
 	Guard g(lockAll);
@@ -1100,9 +1093,7 @@ BOOL BASS_WADSP_Free(void) { return ok(1); }
 
 namespace {
 bool recordInit = false;
-DWORD recordDevice = 0;
 bool asioInit = false;
-DWORD asioDevice = 0;
 const char *asioChannelNames[2][2] = { { "Out 1", "Out 2" }, { "In 1", "In 2" } };
 
 // A recording: its clock hands the input to the RECORDPROC every period, in the channel's format.
@@ -1214,12 +1205,6 @@ BOOL BASS_RecordSetDevice(DWORD device)
 	return recordInit ? ok(1) : fail(BASS_ERROR_INIT, 0);
 }
 
-DWORD BASS_RecordGetDevice(void)
-{
-	Guard g(lockAll);
-	return recordInit ? ok(recordDevice) : fail(BASS_ERROR_INIT, (DWORD)-1);
-}
-
 BOOL BASS_RecordGetInfo(BASS_RECORDINFO *info)
 {
 	Guard g(lockAll);
@@ -1314,14 +1299,7 @@ BOOL BASS_ASIO_SetDevice(DWORD device)
 	Guard g(lockAll);
 	if (device >= 1)
 		return fail(BASS_ERROR_DEVICE, 0);
-	asioDevice = device;
 	return asioInit ? ok(1) : fail(BASS_ERROR_INIT, 0);
-}
-
-DWORD BASS_ASIO_GetDevice(void)
-{
-	Guard g(lockAll);
-	return asioInit ? ok(asioDevice) : fail(BASS_ERROR_INIT, (DWORD)-1);
 }
 
 BOOL BASS_ASIO_GetInfo(BASS_ASIO_INFO *info)
@@ -1353,11 +1331,6 @@ BOOL BASS_ASIO_ChannelEnable(BOOL input, DWORD channel, ASIOPROC *proc, void *us
 		return fail(BASS_ERROR_ILLPARAM, 0);
 	asioChannels[input ? 1 : 0][channel] = AsioChannel { proc, user };
 	return ok(1);
-}
-
-double BASS_ASIO_GetRate(void)
-{
-	return asioInit ? ok(44100.0) : fail(BASS_ERROR_INIT, -1.0);
 }
 
 BOOL BASS_ASIO_Start(DWORD buflen, DWORD threads)

@@ -56,8 +56,6 @@ typedef DWORD HSTREAM, HPLUGIN, HDSP, HFX, HRECORD, HWMENCODE;
 #define BASS_CONFIG_BUFFER 0
 #define BASS_CONFIG_UPDATEPERIOD 1
 
-#define BASS_ACTIVE_STOPPED 0
-#define BASS_ACTIVE_PLAYING 1
 #define BASS_DATA_AVAILABLE 0
 #define BASS_DATA_FLOAT 0x40000000
 #define BASS_STREAMPROC_END 0x80000000
@@ -101,7 +99,6 @@ BOOL BASS_StreamFree(HSTREAM handle);
 DWORD BASS_ChannelGetData(DWORD handle, void *buffer, DWORD length);
 BOOL BASS_ChannelPlay(DWORD handle, BOOL restart);
 BOOL BASS_ChannelStop(DWORD handle);
-DWORD BASS_ChannelIsActive(DWORD handle);
 BOOL BASS_ChannelGetInfo(DWORD handle, BASS_CHANNELINFO *info);
 QWORD BASS_ChannelSeconds2Bytes(DWORD handle, double pos);
 double BASS_ChannelBytes2Seconds(DWORD handle, QWORD pos);
@@ -114,7 +111,6 @@ BOOL BASS_RecordGetDeviceInfo(DWORD device, BASS_DEVICEINFO *info);
 BOOL BASS_RecordInit(int device);
 BOOL BASS_RecordFree(void);
 BOOL BASS_RecordSetDevice(DWORD device);
-DWORD BASS_RecordGetDevice(void);
 BOOL BASS_RecordGetInfo(BASS_RECORDINFO *info);
 const char *BASS_RecordGetInputName(int input);
 DWORD BASS_RecordGetInput(int input, float *volume);
@@ -153,11 +149,9 @@ BOOL BASS_ASIO_GetDeviceInfo(DWORD device, BASS_ASIO_DEVICEINFO *info);
 BOOL BASS_ASIO_Init(int device, DWORD flags);
 BOOL BASS_ASIO_Free(void);
 BOOL BASS_ASIO_SetDevice(DWORD device);
-DWORD BASS_ASIO_GetDevice(void);
 BOOL BASS_ASIO_GetInfo(BASS_ASIO_INFO *info);
 BOOL BASS_ASIO_ChannelGetInfo(BOOL input, DWORD channel, BASS_ASIO_CHANNELINFO *info);
 BOOL BASS_ASIO_ChannelEnable(BOOL input, DWORD channel, ASIOPROC *proc, void *user);
-double BASS_ASIO_GetRate(void);
 BOOL BASS_ASIO_Start(DWORD buflen, DWORD threads);
 BOOL BASS_ASIO_Stop(void);
 

@@ -51,7 +51,7 @@ namespace BackEnd.Tests
 			string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
 			Child.Run("speakers", dir);
 			string wav = Path.Combine(dir, "device1.wav");
-			Assert.True(new FileInfo(wav).Length > 44 + 12 * 44100 * 32);
+			Assert.True(new FileInfo(wav).Length > 44 + 118 * 4410 * 32);
 			for (int pair = 0; pair < 4; pair++)
 			{
 				double[] levels = PairLevels(wav, pair * 3 + 0.3, pair * 3 + 2.7);
