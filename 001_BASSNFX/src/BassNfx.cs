@@ -1,5 +1,3 @@
-using System;
-
 namespace Un4seen.Bass.AddOn.Nfx
 {
 	/// <summary>
@@ -17,7 +15,8 @@ namespace Un4seen.Bass.AddOn.Nfx
 	}
 
 	/// <summary>
-	/// Per-thread processing settings of the add-on; only its channel count is kept.
+	/// The add-on's settings object that MixerThreadTest makes in each thread; it keeps only its
+	/// channel count.
 	/// </summary>
 	public class BASS_NFX_PLM
 	{
