@@ -10,7 +10,7 @@ public:
 	FullDuplex duplex;
 	float volL = 1, volR = 1;
 	DWORD chans = 2;
-	bool isFloat = false, decoding = false;
+	bool isFloat = false;
 
 	~EasyRecording()
 	{
@@ -20,12 +20,11 @@ public:
 	// With useInput, the recorded data also goes to a push stream in the recording's format
 	// (InputChannel); decoding leaves that stream and the full-duplex output to be pulled, else
 	// both are played.
-	void start(DWORD freq, DWORD channels, DWORD flags, DWORD period, bool isDecoding, bool useInput)
+	void start(DWORD freq, DWORD channels, DWORD flags, DWORD period, bool decoding, bool useInput)
 	{
 		stop();
 		chans = channels;
 		isFloat = (flags & BASS_SAMPLE_FLOAT) != 0;
-		decoding = isDecoding;
 		if (useInput)
 			input = BASS_StreamCreate(freq, chans, (flags & BASS_SAMPLE_FLOAT) | (decoding ? BASS_STREAM_DECODE : 0), STREAMPROC_PUSH, nullptr);
 		if (!decoding)

@@ -453,7 +453,7 @@ struct Device
 Device outputs[2] = { { "No sound", "" }, { "Default", "stub" } };
 DWORD currentDevice = 0;
 
-bool readWav(const char *file, Channel &c);
+int readWav(const char *file, Channel &c);
 
 // The input every stand-in input device hears: the WAV file named by BASS_STUB_INPUT_WAV, from its
 // start when the device starts, then silence.
@@ -558,11 +558,12 @@ void freeChannel(DWORD handle)
 	channels.erase(handle);
 }
 
-bool readWav(const char *file, Channel &c)
+// Decodes a 16-bit PCM or 32-bit float WAV file into c; returns BASS_OK or the error code.
+int readWav(const char *file, Channel &c)
 {
 	FILE *f = fopen(file, "rb");
 	if (!f)
-		return false;
+		return BASS_ERROR_FILEOPEN;
 	std::vector<uint8_t> data;
 	uint8_t buf[65536];
 	size_t n;
@@ -570,7 +571,7 @@ bool readWav(const char *file, Channel &c)
 		data.insert(data.end(), buf, buf + n);
 	fclose(f);
 	if (data.size() < 12 || memcmp(&data[0], "RIFF", 4) || memcmp(&data[8], "WAVE", 4))
-		return false;
+		return BASS_ERROR_FILEFORM;
 	uint16_t format = 0, bits = 0;
 	for (size_t p = 12; p + 8 <= data.size();)
 	{
@@ -589,15 +590,15 @@ bool readWav(const char *file, Channel &c)
 		{
 			bool isFloat = format == 3 && bits == 32;
 			if (!isFloat && !(format == 1 && bits == 16))
-				return false;
+				return BASS_ERROR_FILEFORM;
 			c.samples.resize(size / (bits / 8));
 			toFloat(body, isFloat, c.samples.size(), c.samples.data());
 			c.ctype = isFloat ? BASS_CTYPE_STREAM_WAV_FLOAT : BASS_CTYPE_STREAM_WAV_PCM;
-			return c.chans > 0;
+			return c.chans > 0 ? BASS_OK : BASS_ERROR_FILEFORM;
 		}
 		p += 8 + size + (size & 1);
 	}
-	return false;
+	return BASS_ERROR_FILEFORM;
 }
 
 std::map<HPLUGIN, void *> plugins;
@@ -754,12 +755,9 @@ HSTREAM BASS_StreamCreateFile(BOOL mem, const void *file, QWORD offset, QWORD le
 	std::unique_ptr<Channel> c(new Channel());
 	if (mem)
 		return fail(BASS_ERROR_NOTAVAIL, 0);
-	FILE *probe = fopen((const char *)file, "rb");
-	if (!probe)
-		return fail(BASS_ERROR_FILEOPEN, 0);
-	fclose(probe);
-	if (!readWav((const char *)file, *c))
-		return fail(BASS_ERROR_FILEFORM, 0);
+	int error = readWav((const char *)file, *c);
+	if (error != BASS_OK)
+		return fail(error, 0);
 	c->flags = flags;
 	c->filename = (const char *)file;
 	return newChannel(std::move(c));
