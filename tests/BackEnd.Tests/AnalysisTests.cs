@@ -12,21 +12,14 @@ namespace BackEnd.Tests
 	/// EasyBPMProc, EasyBeatProc and EasyWMAEncoding on a decoding stream of a click track at
 	/// 120 BPM (a 10 ms click every 0.5 s, 8 s, mono) that the test writes.
 	/// </summary>
-	public class AnalysisTests : IDisposable
+	public class AnalysisTests : OnNoSoundDevice
 	{
 		readonly short[] clicks = Enumerable.Range(0, 8 * 44100).Select(i => (short)(i % 22050 < 441 ? (i % 2 == 0 ? 20000 : -20000) : 0)).ToArray();
 		readonly int source;
 
 		public AnalysisTests()
 		{
-			Bass.BASS_Init(0, 44100, BASSInit.BASS_DEVICE_DEFAULT, IntPtr.Zero);
 			source = Bass.BASS_StreamCreateFile(Wav.Write(clicks, 1, 44100), 0, 0, BASSFlag.BASS_STREAM_DECODE);
-		}
-
-		public void Dispose()
-		{
-			Bass.BASS_SetDevice(0);
-			Bass.BASS_Free();
 		}
 
 		[Fact]

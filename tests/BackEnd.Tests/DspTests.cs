@@ -10,21 +10,14 @@ namespace BackEnd.Tests
 	/// The DSP classes of 001_BASSNFX on a decoding stream of a WAV the test writes, on the "No
 	/// sound" device.
 	/// </summary>
-	public class DspTests : IDisposable
+	public class DspTests : OnNoSoundDevice
 	{
 		readonly short[] samples = Wav.Ramp(11025);
 		readonly int source;
 
 		public DspTests()
 		{
-			Bass.BASS_Init(0, 44100, BASSInit.BASS_DEVICE_DEFAULT, IntPtr.Zero);
 			source = Bass.BASS_StreamCreateFile(Wav.Write(samples, 2, 44100), 0, 0, BASSFlag.BASS_STREAM_DECODE);
-		}
-
-		public void Dispose()
-		{
-			Bass.BASS_SetDevice(0);
-			Bass.BASS_Free();
 		}
 
 		[Fact]

@@ -13,7 +13,7 @@ namespace BackEnd.Tests
 	/// EasyRecording, EasyAsioHandler and EasyWasapiHandler with the stand-in input devices hearing
 	/// a WAV of a known level (0.5 on both channels) and the stand-in outputs writing WAV files.
 	/// </summary>
-	public class FullDuplexTests : IDisposable
+	public class FullDuplexTests : OnNoSoundDevice
 	{
 		readonly string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
 		const int Decode = (int)BASSFlag.BASS_STREAM_DECODE, Float = (int)BASSFlag.BASS_SAMPLE_FLOAT;
@@ -22,15 +22,13 @@ namespace BackEnd.Tests
 		{
 			Environment.SetEnvironmentVariable("BASS_STUB_INPUT_WAV", Wav.Write(Enumerable.Repeat((short)16384, 44100 * 2).ToArray(), 2, 44100));
 			Environment.SetEnvironmentVariable("BASS_STUB_OUTPUT_DIR", dir);
-			Bass.BASS_Init(0, 44100, BASSInit.BASS_DEVICE_DEFAULT, IntPtr.Zero);
 		}
 
-		public void Dispose()
+		public override void Dispose()
 		{
 			Environment.SetEnvironmentVariable("BASS_STUB_INPUT_WAV", null);
 			Environment.SetEnvironmentVariable("BASS_STUB_OUTPUT_DIR", null);
-			Bass.BASS_SetDevice(0);
-			Bass.BASS_Free();
+			base.Dispose();
 		}
 
 		static short[] Record(float volume, float pan)

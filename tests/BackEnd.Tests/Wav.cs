@@ -54,4 +54,21 @@ namespace BackEnd.Tests
 			return bytes;
 		}
 	}
+
+	/// <summary>
+	/// Base of the tests that open the stand-in "No sound" device for each test and free it after.
+	/// </summary>
+	public abstract class OnNoSoundDevice : IDisposable
+	{
+		protected OnNoSoundDevice()
+		{
+			Bass.BASS_Init(0, 44100, BASSInit.BASS_DEVICE_DEFAULT, IntPtr.Zero);
+		}
+
+		public virtual void Dispose()
+		{
+			Bass.BASS_SetDevice(0);
+			Bass.BASS_Free();
+		}
+	}
 }
