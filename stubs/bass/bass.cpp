@@ -1149,6 +1149,19 @@ struct Wasapi { bool init = false; DWORD freq = 44100, chans = 2; WASAPIPROC *pr
 Wasapi wasapi[2];
 DWORD wasapiDevice = 0;
 
+// A program may end with devices still running, as the real library frees its devices itself:
+// this, the last state made and so the first destroyed, stops their clocks while all they use stands.
+struct StopClocksAtExit
+{
+	~StopClocksAtExit()
+	{
+		for (Clock *c : { &outputs[0].clock, &outputs[1].clock, &asioClock, &wasapi[0].clock, &wasapi[1].clock })
+			c->stop();
+		for (auto &r : recordings)
+			r.second->clock.stop();
+	}
+} stopClocksAtExit;
+
 void wasapiTick(DWORD dev, size_t frames)
 {
 	Wasapi &w = wasapi[dev];
