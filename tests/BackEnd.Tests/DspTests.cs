@@ -51,6 +51,7 @@ namespace BackEnd.Tests
 			using (DSP_Resampler resampler = new DSP_Resampler())
 			{
 				Assert.False(copy.IsAssigned || buffer.IsAssigned || resampler.IsAssigned);
+				Assert.Equal(new[] { 0, 0 }, new[] { copy.ChannelHandle, copy.DSPPriority });
 				copy.ChannelHandle = buffer.ChannelHandle = resampler.ChannelHandle = source;
 				Assert.True(copy.IsAssigned && buffer.IsAssigned && resampler.IsAssigned);
 			}
