@@ -23,6 +23,7 @@ namespace RalleRix
 		static int _mixer = 0;
 		static int _errorCounter = 0;
 		static List<int> _handles = new List<int>(1000);
+		static volatile bool _stopWorkers = false;
 
 		public MixerThreadTest()
 		{
@@ -38,28 +39,35 @@ namespace RalleRix
 				// A decode mixer has no output of its own; it advances only through
 				// BASS_ChannelGetData. NONSTOP keeps it producing while it has no sources.
 				_mixer = BassMix.BASS_Mixer_StreamCreate(44100, 2, BASSFlag.BASS_MIXER_NONSTOP | BASSFlag.BASS_STREAM_DECODE);
+				_stopWorkers = false;
+				List<Thread> workers = new List<Thread>();
 				for (int i = 0; i < 8; i++)
 				{
-					// The worker threads loop forever and are foreground threads, so they keep the
-					// process alive after Run returns.
+					// The worker threads loop until the pulling below ends; Run then waits for them.
 					System.Threading.Thread thr = new System.Threading.Thread(AddRemove);
 					thr.Start();
+					workers.Add(thr);
 				}
 				byte[] dataRef = new byte[44100];
-				// The loop exits only when GetData returns a negative value, so the free calls
-				// below run only after the mixer fails.
-				while (true)
+				// The NONSTOP mixer always returns data, so the pulling runs for 10 seconds, or until
+				// GetData fails.
+				DateTime end = DateTime.Now.AddSeconds(10);
+				while (DateTime.Now < end)
 				{
 					int res = Bass.BASS_ChannelGetData(_mixer, dataRef, dataRef.Length);
 					if (res < 0) break;
 					System.Threading.Thread.Sleep(1);
 				}
+				_stopWorkers = true;
+				foreach (Thread thr in workers)
+					thr.Join();
 				Bass.BASS_StreamFree(_mixer);
 
 				Bass.BASS_Free();
 			}
-			catch (Exception)
+			catch (Exception e)
 			{
+				DebugHelper.DebugExceptionHandler(this, e);
 			}
 		}
 
@@ -72,7 +80,7 @@ namespace RalleRix
 			bool processingOk = true;
 			int channelOrig;
 
-			while (true)
+			while (!_stopWorkers)
 			{
 				processingOk = true; // reset to Ok
 
@@ -91,7 +99,8 @@ namespace RalleRix
 				if (!BassMix.BASS_Mixer_StreamAddChannel(_mixer, channelOrig, BASSFlag.BASS_MIXER_FILTER | BASSFlag.BASS_MIXER_DOWNMIX))
 				{
 					_errorCounter++;
-					lock (_handles) { _handles.Contains(channelOrig); }
+					lock (_handles) { _handles.Remove(channelOrig); }
+					Bass.BASS_StreamFree(channelOrig);
 					Thread.Sleep(5); // add a little break if nothing can be added
 					processingOk = false;
 				}
@@ -104,7 +113,9 @@ namespace RalleRix
 						_errorCounter++;
 					// Random hold of 3 to 102 ms, so that adds and removes overlap between threads
 					// at varying times.
-					Thread.Sleep(_rand.Next(100) + 3);
+					int hold;
+					lock (_rand) { hold = _rand.Next(100); }
+					Thread.Sleep(hold + 3);
 
 					if (!Bass.BASS_ChannelRemoveFX(channelOrig, fx))
 						_errorCounter++;

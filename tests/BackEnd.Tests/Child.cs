@@ -10,7 +10,7 @@ namespace BackEnd.Tests
 {
 	/// <summary>
 	/// Runs a job of RalleRix in a child process whose entry is this assembly, so that
-	/// Application.StartupPath is this folder and endless threads end with the process.
+	/// Application.StartupPath is this folder and threads left running end with the process.
 	/// </summary>
 	public static class Child
 	{
@@ -30,8 +30,12 @@ namespace BackEnd.Tests
 				case "mixerthread":
 					Thread run = new Thread(new MixerThreadTest().Run) { IsBackground = true };
 					run.Start();
+					FieldInfo errors = typeof(MixerThreadTest).GetField("_errorCounter", BindingFlags.NonPublic | BindingFlags.Static);
 					Thread.Sleep(4000);
-					Console.WriteLine(run.IsAlive + " " + typeof(MixerThreadTest).GetField("_errorCounter", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null));
+					Console.WriteLine(run.IsAlive + " " + errors.GetValue(null));
+					Console.WriteLine(run.Join(15000));
+					Thread.Sleep(300);
+					Console.WriteLine(errors.GetValue(null));
 					Environment.Exit(0);
 					break;
 				case "speakers":

@@ -21,9 +21,9 @@ namespace BackEnd.Tests
 		}
 
 		[Fact]
-		public void MixerThreadTestKeepsPullingWithoutErrors()
+		public void MixerThreadTestKeepsPullingWithoutErrorsThenEndsItsWorkers()
 		{
-			Assert.Equal("True 0", Child.Run("mixerthread").Trim());
+			Assert.Equal("True 0\nTrue\n0", Child.Run("mixerthread").Trim());
 		}
 	
 
