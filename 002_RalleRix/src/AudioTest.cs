@@ -70,16 +70,17 @@ namespace RalleRix
 			{
 				// Test
 				Bass.BASS_ErrorGetCode();
-				// Any exception from initialisation or cleanup is swallowed, so the later tests
-				// still run.
+				// Any exception from initialisation or cleanup is logged and swallowed, so the later
+				// tests still run.
 				Thread.Sleep(1000);
 				Console.WriteLine("");
 
 				AudioInit();
 				AudioFree();
 			}
-			catch (Exception)
+			catch (Exception e)
 			{
+				DebugHelper.DebugExceptionHandler(this, e);
 			}
 		}
 
@@ -267,9 +268,9 @@ namespace RalleRix
 						for (int i2 = 0; i2 < RecordingDeviceInfo[d].inputs; i2++)
 						{
 							RecordingDeviceInputs[d][i2] = Bass.BASS_RecordGetInputName(i2);
-							// Keeps the last input reported as on; the value stays 0 when no input
-							// is on.
-							if (Bass.BASS_RecordGetInput(i2) == BASSInput.BASS_INPUT_ON)
+							// Keeps the last input not reported as off; the value stays 0 when every
+							// input is off.
+							if ((Bass.BASS_RecordGetInput(i2) & BASSInput.BASS_INPUT_OFF) == 0)
 								RecordingDefaultInput[d] = i2;
 						}
 					}
@@ -285,6 +286,8 @@ namespace RalleRix
 
 
 			numdevices = WasapiDevices.Length;
+			WasapiInputDevices.Clear();
+			WasapiOutputDevices.Clear();
 			for (int d = 0; d < numdevices; d++)
 			{
 

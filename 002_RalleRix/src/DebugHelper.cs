@@ -127,11 +127,10 @@ namespace RalleRix
 		public static void Write(Object obj, string s) => Console.Write(s);
 
 		/// <summary>
-		/// Console.Write(string, object) treats s1 as a format string, so braces in s1 are parsed
-		/// as placeholders.
+		/// s1 is the message and s2 its category, written as "category: message".
 		/// </summary>
 		[Conditional("DEBUG")]
-		public static void Write(string s1, string s2) => Console.Write(s1, s2);
+		public static void Write(string s1, string s2) => Console.Write(s2 + ": " + s1);
 
 		[Conditional("DEBUG")]
 		public static void WriteIf(bool b, object obj)
@@ -158,7 +157,7 @@ namespace RalleRix
 		public static void WriteIf(bool b, string s1, string s2)
 		{
 			if (b)
-				Console.Write(s1, s2);
+				Console.Write(s2 + ": " + s1);
 		}
 
 		[Conditional("DEBUG")]
@@ -171,7 +170,7 @@ namespace RalleRix
 		public static void WriteLine(object obj, string s) => Console.WriteLine(s);
 
 		[Conditional("DEBUG")]
-		public static void WriteLine(string s1, string s2) => Console.WriteLine(s1, s2);
+		public static void WriteLine(string s1, string s2) => Console.WriteLine(s2 + ": " + s1);
 
 		[Conditional("DEBUG")]
 		public static void WriteLineIf(bool b, object obj)
@@ -198,7 +197,7 @@ namespace RalleRix
 		public static void WriteLineIf(bool b, string s1, string s2)
 		{
 			if (b)
-				Console.WriteLine(s1, s2);
+				Console.WriteLine(s2 + ": " + s1);
 		}
 #endregion
 	}

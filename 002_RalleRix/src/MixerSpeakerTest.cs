@@ -77,9 +77,12 @@ namespace RalleRix
 
 				Bass.BASS_StreamFree(_mixer);
 				Bass.BASS_Free();
+				Bass.BASS_SetDevice(0);
+				Bass.BASS_Free();
 			}
-			catch (Exception)
+			catch (Exception e)
 			{
+				DebugHelper.DebugExceptionHandler(this, e);
 			}
 		}
 
