@@ -31,7 +31,7 @@ namespace BASS_NFX
 		/// </summary>
 		public DSP_BufferStream(int channel, int priority)
 		{
-			pInner = _NewEasyBufferStream((UInt32)channel, (Int32)priority);
+			pInner = _NewEasyBufferStream((UInt32)channel, priority);
 		}
 
 		/// <summary>
@@ -53,7 +53,6 @@ namespace BASS_NFX
 			pInner = IntPtr.Zero;
 		}
 
-		[return: MarshalAs(UnmanagedType.I1)]
 		public bool IsAssigned
 		{
 			get
@@ -99,12 +98,12 @@ namespace BASS_NFX
 		{
 			get
 			{
-				return (int)_GetPriority(pInner);
+				return _GetPriority(pInner);
 			}
 
 			set
 			{
-				_SetPriority(pInner, (Int32)value);
+				_SetPriority(pInner, value);
 			}
 		}
 
@@ -123,7 +122,7 @@ namespace BASS_NFX
 		{
 			get
 			{
-				return (int)_GetBufferStream(pInner);
+				return _GetBufferStream(pInner);
 			}
 		}
 
@@ -172,7 +171,7 @@ namespace BASS_NFX
 			get
 			{
 				// Any nonzero native flag maps to true.
-				return _GetOutputBuffered(pInner) == 0 ? false : true;
+				return _GetOutputBuffered(pInner) != 0;
 			}
 
 			set

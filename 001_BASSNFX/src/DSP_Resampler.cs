@@ -25,12 +25,12 @@ namespace BASS_NFX
 		extern private static IntPtr _NewEasyResampler();
 
 		/// <summary>
-		/// Channel and priority are cast bit for bit; a negative channel becomes a large UInt32
+		/// The channel is cast bit for bit; a negative channel becomes a large UInt32
 		/// handle.
 		/// </summary>
 		public DSP_Resampler(int channel, int priority)
 		{
-			pInner = _NewEasyResampler((UInt32)channel, (Int32)priority);
+			pInner = _NewEasyResampler((UInt32)channel, priority);
 		}
 
 		/// <summary>
@@ -52,7 +52,6 @@ namespace BASS_NFX
 			pInner = IntPtr.Zero;
 		}
 
-		[return: MarshalAs(UnmanagedType.I1)]
 		public bool IsAssigned
 		{
 			get
@@ -95,12 +94,12 @@ namespace BASS_NFX
 		{
 			get
 			{
-				return (int)_GetPriority(pInner);
+				return _GetPriority(pInner);
 			}
 
 			set
 			{
-				_SetPriority(pInner, (Int32)value);
+				_SetPriority(pInner, value);
 			}
 		}
 
@@ -193,7 +192,7 @@ namespace BASS_NFX
 			get
 			{
 				// Any nonzero native value reads as true.
-				return _GetDirect(pInner) == 0 ? false : true;
+				return _GetDirect(pInner) != 0;
 			}
 
 			set
@@ -216,7 +215,7 @@ namespace BASS_NFX
 			get
 			{
 				// Nonzero native flag maps to true.
-				return _GetMixerBuffered(pInner) == 0 ? false : true;
+				return _GetMixerBuffered(pInner) != 0;
 			}
 
 			set

@@ -29,12 +29,12 @@ namespace BASS_NFX
 		extern private static IntPtr _NewEasyDSPStreamCopy();
 
 		/// <summary>
-		/// Handles and priority are reinterpreted bit for bit as UInt32 and Int32, so a negative
+		/// The channel is reinterpreted bit for bit as UInt32, so a negative
 		/// int reaches native code as a large unsigned handle.
 		/// </summary>
 		public DSP_StreamCopy(int channel, int priority)
 		{
-			pInner = _NewEasyDSPStreamCopy((UInt32)channel, (Int32)priority);
+			pInner = _NewEasyDSPStreamCopy((UInt32)channel, priority);
 		}
 
 		/// <summary>
@@ -56,11 +56,6 @@ namespace BASS_NFX
 			pInner = IntPtr.Zero;
 		}
 
-		/// <summary>
-		/// This attribute sits on a property rather than on a method return, so it has no effect on
-		/// marshalling here.
-		/// </summary>
-		[return: MarshalAs(UnmanagedType.I1)]
 		public bool IsAssigned
 		{
 			get
@@ -107,12 +102,12 @@ namespace BASS_NFX
 		{
 			get
 			{
-				return (int)_GetPriority(pInner);
+				return _GetPriority(pInner);
 			}
 
 			set
 			{
-				_SetPriority(pInner, (Int32)value);
+				_SetPriority(pInner, value);
 			}
 		}
 
@@ -208,7 +203,7 @@ namespace BASS_NFX
 			get
 			{
 				// Native code returns a 32-bit flag; any nonzero value counts as true.
-				return _GetOutputBuffered(pInner) == 0 ? false : true;
+				return _GetOutputBuffered(pInner) != 0;
 			}
 
 			set

@@ -109,7 +109,7 @@ namespace BASS_NFX
 			[return: MarshalAs(UnmanagedType.I1)]
 			get
 			{
-				return _GetBypassFullDuplex(pInner) == 0 ? false : true;
+				return _GetBypassFullDuplex(pInner) != 0;
 			}
 
 			set
@@ -145,8 +145,7 @@ namespace BASS_NFX
 		{
 			get
 			{
-				return (int)_GetBufferSize(pInner);
-
+				return _GetBufferSize(pInner);
 			}
 		}
 
@@ -182,7 +181,7 @@ namespace BASS_NFX
 		[return: MarshalAs(UnmanagedType.I1)]
 		public bool Start([MarshalAs(UnmanagedType.I1)] bool input, int channel)
 		{
-			return (_Start(pInner, input ? 1 : 0, (UInt32)channel) != 0) ? true : false;
+			return _Start(pInner, input ? 1 : 0, (UInt32)channel) != 0;
 		}
 
 		~EasyAsioHandler()

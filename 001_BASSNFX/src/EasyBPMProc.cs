@@ -58,7 +58,7 @@ namespace BASS_NFX
 		[return: MarshalAs(UnmanagedType.I1)]
 		public bool CallbackSet(int handle, double period, int minMaxBPM, int flags)
 		{
-			return (_Create(pInner, (UInt32)handle, (Double)period, (UInt32)minMaxBPM, (UInt32)flags) != 0 ? true : false);
+			return _Create(pInner, (UInt32)handle, period, (UInt32)minMaxBPM, (UInt32)flags) != 0;
 		}
 
 		~EasyBPMProc()

@@ -69,7 +69,7 @@ namespace BASS_NFX
 		[return: MarshalAs(UnmanagedType.I1)]
 		public bool CallbackSet(int handle)
 		{
-			return (_Create(pInner, (UInt32)handle) != 0 ? true : false);
+			return _Create(pInner, (UInt32)handle) != 0;
 		}
 
 		[return: MarshalAs(UnmanagedType.I4)]
@@ -81,7 +81,7 @@ namespace BASS_NFX
 		[return: MarshalAs(UnmanagedType.I1)]
 		public bool CallbackRemove(int handle)
 		{
-			return (_Remove(pInner, (UInt32)handle) != 0 ? true : false);
+			return _Remove(pInner, (UInt32)handle) != 0;
 		}
 
 		~EasyBeatProc()

@@ -92,7 +92,7 @@ namespace BASS_NFX
 			[return: MarshalAs(UnmanagedType.I1)]
 			get
 			{
-				return _GetBypassFullDuplex(pInner) == 0 ? false : true;
+				return _GetBypassFullDuplex(pInner) != 0;
 			}
 
 			set

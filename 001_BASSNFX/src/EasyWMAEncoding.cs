@@ -89,7 +89,7 @@ namespace BASS_NFX
 		[return: MarshalAs(UnmanagedType.I1)]
 		public bool SetDSP(int channel, [MarshalAs(UnmanagedType.I1)] bool paused)
 		{
-			return (_Start(pInner, (UInt32)channel, paused ? 1 : 0) != 0 ? true : false);
+			return _Start(pInner, (UInt32)channel, paused ? 1 : 0) != 0;
 		}
 
 		[DllImport("BASS_NFX_WMAEnc_Plain", CallingConvention = CallingConvention.ThisCall)]

@@ -178,7 +178,7 @@ namespace BASS_NFX
 			get
 			{
 				// Nonzero native flag maps to true.
-				return _GetBypassFullDuplex(pInner) == 0 ? false : true;
+				return _GetBypassFullDuplex(pInner) != 0;
 			}
 
 			set
@@ -228,7 +228,7 @@ namespace BASS_NFX
 		[return: MarshalAs(UnmanagedType.I1)]
 		public bool Init(int device, int freq, int chans, int flags, float buffer, float period)
 		{
-			return (_Init(pInner, device, (UInt32)freq, (UInt32)chans, (UInt32)flags, buffer, period) != 0 ? true : false);
+			return _Init(pInner, device, (UInt32)freq, (UInt32)chans, (UInt32)flags, buffer, period) != 0;
 		}
 
 		~EasyWasapiHandler()
