@@ -269,12 +269,6 @@ namespace BASS_NFX
 		[HandleProcessCorruptedStateExceptions]
 		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
-			// Both paths run the same delete; disposing makes no difference.
-			if (disposing)
-			{
-				DeleteInner();
-				return;
-			}
 			DeleteInner();
 		}
 		public void Dispose()

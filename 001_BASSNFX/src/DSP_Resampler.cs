@@ -241,12 +241,6 @@ namespace BASS_NFX
 		[HandleProcessCorruptedStateExceptions]
 		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
-			// Identical release on both paths.
-			if (disposing)
-			{
-				DeleteInner();
-				return;
-			}
 			DeleteInner();
 		}
 		public void Dispose()

@@ -285,13 +285,6 @@ namespace BASS_NFX
 		[HandleProcessCorruptedStateExceptions]
 		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
-			// Both branches free the native object the same way; disposing makes no difference
-			// here.
-			if (disposing)
-			{
-				DeleteInner();
-				return;
-			}
 			DeleteInner();
 		}
 		public void Dispose()

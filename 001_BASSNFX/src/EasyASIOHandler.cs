@@ -194,14 +194,6 @@ namespace BASS_NFX
 		[HandleProcessCorruptedStateExceptions]
 		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
-			// Same clean-then-delete order as DeleteInner, written inline.
-			if (disposing)
-			{
-				_CleanAll(pInner);
-				_DeleteAsio(pInner);
-				pInner = IntPtr.Zero;
-				return;
-			}
 			DeleteInner();
 		}
 		public void Dispose()

@@ -71,13 +71,6 @@ namespace BASS_NFX
 		[HandleProcessCorruptedStateExceptions]
 		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
-			// Same release as DeleteInner, written out inline.
-			if (disposing)
-			{
-				_DeleteEasyBPM(pInner);
-				pInner = IntPtr.Zero;
-				return;
-			}
 			DeleteInner();
 		}
 		public void Dispose()

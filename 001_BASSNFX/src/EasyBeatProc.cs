@@ -94,14 +94,6 @@ namespace BASS_NFX
 		[HandleProcessCorruptedStateExceptions]
 		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
-			// Repeats the same clean-then-delete order as DeleteInner.
-			if (disposing)
-			{
-				_CleanEasyBeat(pInner);
-				_DeleteEasyBeat(pInner);
-				pInner = IntPtr.Zero;
-				return;
-			}
 			DeleteInner();
 		}
 		public void Dispose()

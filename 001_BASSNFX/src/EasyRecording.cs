@@ -268,13 +268,6 @@ namespace BASS_NFX
 		[HandleProcessCorruptedStateExceptions]
 		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
-			// This branch deletes directly instead of calling DeleteInner, with the same effect.
-			if (disposing)
-			{
-				_DeleteEasyRecording(pInner);
-				pInner = IntPtr.Zero;
-				return;
-			}
 			DeleteInner();
 		}
 		public void Dispose()

@@ -112,13 +112,6 @@ namespace BASS_NFX
 		[HandleProcessCorruptedStateExceptions]
 		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
-			// Deletes inline; has the same effect as DeleteInner.
-			if (disposing)
-			{
-				_DeleteEasyWMAEnc(pInner);
-				pInner = IntPtr.Zero;
-				return;
-			}
 			DeleteInner();
 		}
 		public void Dispose()

@@ -241,14 +241,6 @@ namespace BASS_NFX
 		[HandleProcessCorruptedStateExceptions]
 		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
-			// Same clean-then-delete order as DeleteInner.
-			if (disposing)
-			{
-				_CleanAll(pInner);
-				_DeleteEasyWasapi(pInner);
-				pInner = IntPtr.Zero;
-				return;
-			}
 			DeleteInner();
 		}
 		public void Dispose()
