@@ -35,7 +35,7 @@ namespace RalleRix
 	}
 	#endregion
 
-	#region class Audio
+	#region class AudioTest
 	/// <summary>
 	/// Probes every output, ASIO, recording and WASAPI device and stores the results in static
 	/// arrays indexed by device number.
@@ -103,11 +103,11 @@ namespace RalleRix
 			if (Utils.HighWord(BassWaDsp.BASS_WADSP_GetVersion()) != Bass.BASSVERSION) // Wrong Version
 				return;
 
-			string test_file_for_play = System.IO.Path.Combine(Application.StartupPath, "basswma.dll");
+			string basswma_file = System.IO.Path.Combine(Application.StartupPath, "basswma.dll");
 
 			// Loaded separately by full path because the directory load below skips it; returns 0
 			// on failure.
-			int basswma_plugin = Bass.BASS_PluginLoad(test_file_for_play);
+			int basswma_plugin = Bass.BASS_PluginLoad(basswma_file);
 
 			// PlugIns in the "AddOns" directory which should not be loaded (without the ".dll")
 			var addon_directory_plugins_to_skip = new List<string> { "basswma" };
@@ -124,12 +124,11 @@ namespace RalleRix
 			if (LoadedBassPlugIns != null)
 			{
 				if (basswma_plugin > 0)
-					LoadedBassPlugIns.Add(basswma_plugin, test_file_for_play); // so it is freed together with the other PlugIns
+					LoadedBassPlugIns.Add(basswma_plugin, basswma_file); // so it is freed together with the other PlugIns
 				LoadedBassPlugInInfo = new List<BASS_PLUGININFO>(LoadedBassPlugIns.Count);
 				FileFilter = Utils.BASSAddOnGetSupportedFileFilter(LoadedBassPlugIns, "All supported Audio Files", true);
 				foreach (int p in LoadedBassPlugIns.Keys)
 				{
-					BASS_PLUGININFO support = Bass.BASS_PluginGetInfo(p);
 					LoadedBassPlugInInfo.Add(Bass.BASS_PluginGetInfo(p));
 				}
 			}
