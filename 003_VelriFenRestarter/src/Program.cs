@@ -24,7 +24,7 @@ namespace VelriFen_Restarter
                 {
                     Console.WriteLine("Updater finished.");
                     Console.WriteLine("Restarting VelriFen ONAIR...");
-                    if (RestartPFOA(startupPath))
+                    if (RestartApplication(startupPath))
                     {
                         Console.WriteLine("VelriFen ONAIR restarted.");
                     }
@@ -102,7 +102,7 @@ namespace VelriFen_Restarter
         /// <summary>
         /// start VelriFen ONAIR, with the stored startup arguments if it was updating
         /// </summary>
-        private static bool RestartPFOA(string startupPath)
+        private static bool RestartApplication(string startupPath)
         {
             bool success = false;
             string startArgs = string.Empty;
